@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace TelteLor.Scene
+{
+	public class AssetLoadResult
+	{
+		public Object obj_result = null;
+	}
+} // end of namespace
