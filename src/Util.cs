@@ -212,7 +212,7 @@ namespace TelteLor
         /// </summary>
         public static Transform FindChild(GameObject o, string name)
         {
-            Transform[] ts = o.GetComponentsInChildren<Transform>();
+            Transform[] ts = o.GetComponentsInChildren<Transform>(true);
             foreach (Transform t in ts)
                 if (t.name == name)
                     return t;

@@ -13,7 +13,7 @@ namespace TelteLor.Scene
     {
         public static string encrypt_key;
         JsonDic version_table = null;
-        JsonDic file_position_table = null;
+        JsonDic file_position_table = new JsonDic();
         
         private static AssetBundleCache _instance = null;
         public static AssetBundleCache instance
@@ -92,12 +92,11 @@ namespace TelteLor.Scene
                 while( true )
                 {
                     Debug.Log( "load full_build_file_name : " + full_build_file_name);
-                    AssetManager.GetInstance().SetLoadingText( "downloading ab_ver" );
                     var www = new WWW( full_build_file_name );
                     yield return www;
 			
                     Debug.Log( "V.Loading fullbuild AB" );                
-                    full_build_ver_json = JsonDic.Parse( www.text );
+                    full_build_ver_json = Json.Deserialize( www.text ) as JsonDic;
                     if( full_build_ver_json != null )
                         break;
                     Debug.Log( "retry ab_ver AB" );
@@ -110,13 +109,19 @@ namespace TelteLor.Scene
 	        {
 	 		        Debug.Log( "full_build_ver_json == null");
 	        }
+            // 파일 위치 테이블 : 1 = 캐시 폴더에 내려받은 타입, 없음 = OBB(풀빌드)에 있는 타입.
+            file_position_table = new JsonDic();
             if( GameInfo.instance.game_mode == GameInfo.GameMode.Game_Normal )
             {
-                version_table = JsonDic.ReadFile( file_name, encrypt_key );
+                version_table = JsonDic.ReadFromFile( file_name, encrypt_key );
+                // 캐시 폴더의 버전 테이블에 적힌 타입은 이미 내려받은 것.
+                if( version_table != null )
+                    foreach( var type_str in version_table.Keys )
+                        file_position_table.Add( type_str, 1.0 );
             }
             else if( GameInfo.instance.game_mode == GameInfo.GameMode.Game_Test )
             {
-                version_table = JsonDic.ReadFile( full_build_file_name );
+                version_table = JsonDic.ReadFromFile( full_build_file_name );
             }
             else 
             {
@@ -184,29 +189,29 @@ namespace TelteLor.Scene
         {
             string file_name = AssetManager.GetInstance().MakeAssetName( type, hash_index );            
 
-            string url = AssetManager.GetInstance().new_asset_root + file_name;
+            string url = AssetManager.GetInstance().MakeURL( file_name );
             string save_file_name = GetCacheRoot() + "/" + file_name;
             string temp_file_name = save_file_name + ".temp";
 
             using( AssetBundleDownloader ud = new AssetBundleDownloader() )
             {
-                yield return ud.StartCoroutine( ud.DownloadFile( url, save_file_name, temp_file_name, dr, is_slow_unzip ) );
+                yield return AssetManager.GetInstance().StartCoroutine( ud.DoJob( url, AssetManager.GetInstance().GetChecksum( type, hash_index ), save_file_name, version, dr, is_slow_unzip ) );
             }
         }
 
-        // AssetManager.GetInstance().new_asset_root 부터 file 다운로드.
+        // AssetManager.GetInstance().MakeURL( file_name ) 에서 file 다운로드.
         public IEnumerator PreDownloadFile( AssetType type, int hash_index, int version, DownloadFileResult dr
             , int try_count )
         {
             string file_name = AssetManager.GetInstance().MakeAssetName( type, hash_index );            
 
-            string url = AssetManager.GetInstance().new_asset_root + file_name;
+            string url = AssetManager.GetInstance().MakeURL( file_name );
             string save_file_name = GetCacheRoot() + "/" + file_name;
             string temp_file_name = save_file_name + ".temp";
 
             using( AssetBundleDownloader ud = new AssetBundleDownloader() )
             {
-                yield return ud.StartCoroutine( ud.DownloadFile( url, save_file_name, temp_file_name, dr, try_count ) );
+                yield return AssetManager.GetInstance().StartCoroutine( ud.DoJob_PreDownload( url, AssetManager.GetInstance().GetChecksum( type, hash_index ), save_file_name, version, dr, try_count ) );
             }
         }
 
@@ -215,13 +220,13 @@ namespace TelteLor.Scene
         {
             string file_name = AssetManager.GetInstance().MakeAssetName( type, hash_index );            
             
-            string url = AssetManager.GetInstance().new_asset_root + file_name;
+            string url = AssetManager.GetInstance().MakeURL( file_name );
             string save_file_name = GetCacheRoot() + "/" + file_name;
             string temp_file_name = save_file_name + ".temp";
 
             using( AssetBundleDownloader ud = new AssetBundleDownloader() )
             {
-                yield return ud.StartCoroutine( ud.UncompressFile( url, save_file_name, temp_file_name, dr ) );
+                yield return AssetManager.GetInstance().StartCoroutine( ud.DoJob_Uncompress( url, AssetManager.GetInstance().GetChecksum( type, hash_index ), save_file_name, version, dr, false ) );
             }
         }
 #endregion asset cache

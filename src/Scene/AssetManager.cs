@@ -156,6 +156,7 @@ namespace TelteLor.Scene
 				instance.SetDownloadUrl(download_url);
 
 				asset_bundle_cache_encrypt_key = encrypt_key;
+				instance.StartCoroutine(AssetBundleCache.InitSingleton(asset_bundle_cache_encrypt_key));
 			}
 		}
 		
@@ -285,9 +286,12 @@ namespace TelteLor.Scene
 					version_table_read_result = true;
 				}
 			}
+			table_load_done_count++;
 		}
 		
 		bool version_table_read_result = false;
+		
+		int table_load_done_count = 0;
 		
 		JsonDic version_table = null;
 		
@@ -332,6 +336,7 @@ namespace TelteLor.Scene
 					checksum_table_read_result = true;
 				}
 			}
+			table_load_done_count++;
 		}
 		
 		bool checksum_table_read_result = false;
@@ -359,10 +364,11 @@ namespace TelteLor.Scene
 		{
 			//version check
 			//Start Version & Checksum Download
+			table_load_done_count = 0;
 			Coroutine v1 = StartCoroutine(Load_VersionTable());
 			Coroutine v2 = StartCoroutine(Load_ChecksumTable());
 			
-			//Waiting until complete
+			//Waiting until both loads end (success or fail)
 			while(true)
 			{
 				yield return new WaitForSeconds(0.1f);
@@ -370,6 +376,11 @@ namespace TelteLor.Scene
 				if(version_table_read_result==true && checksum_table_read_result==true)
 				{
 					Debug.Log("version, checksum table read done");
+					break;
+				}
+				
+				if(table_load_done_count >= 2)
+				{
 					break;
 				}
 			}
@@ -391,6 +402,11 @@ namespace TelteLor.Scene
 		    while (ie.MoveNext())
 		    {
 		        yield return ie.Current;
+		    }
+		    //Check Failed : version or checksum table not loaded
+		    if(version_table_read_result==false || checksum_table_read_result==false)
+		    {
+		        yield break;
 		    }
 		    
 			AssetType asset_type = AssetType.effect;
@@ -434,7 +450,7 @@ namespace TelteLor.Scene
 				asset_type++;
 			}
 			
-			AssetBundleCache.instance.SaveAllVersion(version_table);
+			AssetBundleCache.instance.SaveVersionTable(version_table);
 			
 			check_result = true;
 			load_complete = true;

@@ -23,7 +23,7 @@ namespace TelteLor.Scene
 
 		// 카메라의 회전이 바뀌었을 때 회전을 재계산할 필요가 있다.
 		Transform	cam_tr;
-		Quaternion	last_rotation	= Quaternion.identity;
+		Quaternion	last_rotation	= new Quaternion(0f, 0f, 0f, 0f);
 
 		// 연산량을 줄이기위한 대책.
 		// follower를 만드는 상황은 딱 한 번 무조건 체크하고, 나머지는 뭐 체크 안해도 되니 줄이지.

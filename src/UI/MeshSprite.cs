@@ -233,10 +233,8 @@ namespace TelteLor.UI
         public void SetUV(float offset_x, float offset_y)
         {
             if (shader == null || texture == null) return;
-            // The offsets are scaled by the texture size in pixels, while MakeSprite treats uv_pos
-            // as normalized UV. For example 0.5 on a 256-wide texture stores 128.
-            uv_pos.x = offset_x * texture.width;
-            uv_pos.y = offset_y * texture.height;
+            uv_pos.x = offset_x;
+            uv_pos.y = offset_y;
             rebuild_sprite = true;
         }
 
@@ -409,6 +407,7 @@ namespace TelteLor.UI
             {
                 // The queued job uses the stored deferred path and type, not the arguments passed
                 // in.
+                deferred_loading = true;
                 MeshSprite_Loader.instance.AppendJob(this.gameObject, this, deferred_load_texture_path, deferred_load_texture_asset_type);
             }
         }
@@ -994,6 +993,7 @@ namespace TelteLor.UI
         {
             render_queue_offset += delta;
             rebuild_sprite = true;
+            renew_material = true;
         }
 
         public void SetRepeatCount(int count)

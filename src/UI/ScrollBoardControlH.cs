@@ -326,7 +326,7 @@ namespace TelteLor.UI
 					
 					Vector3 diff = cur_point - last_point;
 					
-					float new_pos = Mathf.Clamp(scroll_root.localPosition.x - diff.x,
+					float new_pos = Mathf.Clamp(scroll_root.localPosition.x + diff.x,
 					                            scroll_start_bounce, scroll_end_bounce);
 					scroll_root.localPosition = new Vector3(
 						new_pos, 

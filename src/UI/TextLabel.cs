@@ -388,8 +388,10 @@ namespace TelteLor.UI
 				if( limit_line_size - remain_line_size <= 0f ){
 					string out_s;
 					if( last_separator_index == -1 ){
+						if( i == process_offset )
+							i++;
 						out_s = text.Substring( process_offset, i - process_offset );
-						process_offset = i + 1;
+						process_offset = i;
 					} else {
 						out_s = text.Substring( process_offset, last_separator_index - process_offset );
 						process_offset = last_separator_index + 1;
@@ -523,7 +525,7 @@ namespace TelteLor.UI
 		}
 		
 		private static ObjCache<List<LetterMesh>>	letter_mesh_cache = new ObjCache<List<LetterMesh>>( 
-			delegate( List<LetterMesh> l ) { l.Clear(); } );
+			delegate( List<LetterMesh> l ) { l.Clear(); }, null );
 		
 		/// <summary>
 		/// Lays out one string as letters and wraps lines by width. Letters of the current word
@@ -865,8 +867,8 @@ namespace TelteLor.UI
 			}
 			
 			// [2014/10/25 add]
-			total_begin.y = Mathf.Min( total_begin.y, ci.vert.yMin / font_size );
-			total_end.y   = Mathf.Max( total_end.y, ci.vert.yMax / font_size );
+			total_begin.y = Mathf.Min( total_begin.y, ci.vert.yMax / font_size );
+			total_end.y   = Mathf.Max( total_end.y, ci.vert.yMin / font_size );
 			
 			switch( valign ){
 			case VAlign.Top:
@@ -1402,7 +1404,7 @@ namespace TelteLor.UI
 		}
 		
 		static private ObjCache<List<TextBlock>> text_block_list_cache = new ObjCache<List<TextBlock>>( 
-			delegate( List<TextBlock> l ) { l.Clear(); } );
+			delegate( List<TextBlock> l ) { l.Clear(); }, null );
 		static private StringBuilder	text_block_sb = new StringBuilder( 256 );
 
 		/// <summary>
@@ -1440,10 +1442,6 @@ namespace TelteLor.UI
 							curr.color	= palettes[ index ];
 							
 							text_block_sb.Length	= 0;
-							
-							// Skips the digit so it is not appended; the loop's own increment then
-							// moves past it.
-							i++;
 						} else {
 							curr.text	= text_block_sb.ToString();
 							result.Add( curr );

@@ -1,0 +1,38 @@
+// Stand-in for the Unity engine (not Unity): only the members that src/ calls.
+using System;
+
+namespace UnityEngine
+{
+	// AddComponent adds the named components first when they are missing.
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		internal readonly Type[] m_types;
+
+		public RequireComponent(Type requiredComponent)
+		{
+			m_types = new Type[] { requiredComponent };
+		}
+
+		public RequireComponent(Type requiredComponent, Type requiredComponent2)
+		{
+			m_types = new Type[] { requiredComponent, requiredComponent2 };
+		}
+
+		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
+		{
+			m_types = new Type[] { requiredComponent, requiredComponent2, requiredComponent3 };
+		}
+	}
+
+	// Scripts with it also get their callbacks while Application.isPlaying is false.
+	[AttributeUsage(AttributeTargets.Class, Inherited = true)]
+	public sealed class ExecuteInEditMode : Attribute
+	{
+	}
+
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+	public sealed class HideInInspector : Attribute
+	{
+	}
+}

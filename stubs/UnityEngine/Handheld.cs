@@ -1,0 +1,41 @@
+// Stand-in for the Unity engine (not Unity): only the members that src/ calls.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum FullScreenMovieControlMode
+	{
+		Full = 0,
+		Minimal = 1,
+		CancelOnInput = 2,
+		Hidden = 3,
+	}
+
+	public enum FullScreenMovieScalingMode
+	{
+		None = 0,
+		AspectFit = 1,
+		AspectFill = 2,
+		Fill = 3,
+	}
+
+	// No movie is shown: each request is added to Handheld.played_movies for tests.
+	public static class Handheld
+	{
+		public struct Movie
+		{
+			public string path;
+			public Color bgColor;
+			public FullScreenMovieControlMode controlMode;
+			public FullScreenMovieScalingMode scalingMode;
+		}
+
+		public static readonly List<Movie> played_movies = new List<Movie>();
+
+		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode)
+		{
+			played_movies.Add(new Movie { path = path, bgColor = bgColor, controlMode = controlMode, scalingMode = scalingMode });
+			return true;
+		}
+	}
+}
