@@ -2,9 +2,7 @@
 // AssetManager.GetPlugin reaches through AndroidJavaClass), plus the part of Unity's Java
 // bridge it answers through (UnityPlayer.UnitySendMessage).
 using System;
-using System.Collections;
 using System.IO;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -94,41 +92,13 @@ namespace Plugins
 	{
 		public static void UnitySendMessage(string gameObjectName, string methodName, string message)
 		{
-			GameObject go = Find(gameObjectName);
+			GameObject go = GameObject.Find(gameObjectName);
 			if (ReferenceEquals(go, null))
 			{
 				Debug.LogError("UnitySendMessage: no GameObject " + gameObjectName);
 				return;
 			}
 			go.SendMessage(methodName, message);
-		}
-
-		// The engine stand-in has no public GameObject.Find: use it if it comes, else read the
-		// engine's scene list.
-		static GameObject Find(string name)
-		{
-			MethodInfo find = typeof(GameObject).GetMethod("Find", BindingFlags.Public | BindingFlags.Static, null, new Type[] { typeof(string) }, null);
-			if (find != null)
-			{
-				return find.Invoke(null, new object[] { name }) as GameObject;
-			}
-
-			Type world = typeof(GameObject).Assembly.GetType("UnityEngine.World");
-			FieldInfo field = world == null ? null : world.GetField("objects", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
-			IList objects = field == null ? null : field.GetValue(null) as IList;
-			if (objects == null)
-			{
-				return null;
-			}
-			foreach (object o in objects)
-			{
-				GameObject go = o as GameObject;
-				if (go != null && go.activeInHierarchy && go.name == name)
-				{
-					return go;
-				}
-			}
-			return null;
 		}
 	}
 }

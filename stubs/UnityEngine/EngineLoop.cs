@@ -8,7 +8,7 @@ namespace UnityEngine
 	// Not part of Unity. Runs frames by hand and clears the engine between tests.
 	public static class EngineLoop
 	{
-		// One frame: pending Awake, Start, Update, coroutines, LateUpdate, end-of-frame
+		// One frame: pending Awake, Start, Update, coroutines, LateUpdate, OnGUI, end-of-frame
 		// coroutines, due Destroy calls; then Time.time grows by deltaTime and frameCount by one.
 		public static void Step(float deltaTime = 1f / 60f)
 		{

@@ -24,6 +24,17 @@ namespace UnityEngine
 			World.Register(this);
 		}
 
+		// Called by the device-plugin stand-in's UnitySendMessage (stubs/Plugins).
+		public static GameObject Find(string name)
+		{
+			foreach (GameObject go in World.objects.ToArray())
+			{
+				if (go.activeInHierarchy && go.name == name)
+					return go;
+			}
+			return null;
+		}
+
 		public Transform transform { get { return m_transform; } }
 
 		public GameObject gameObject { get { return this; } }

@@ -675,6 +675,7 @@ namespace UnityEngine
 			RunPhase(all, "Update");
 			ResumeCoroutines(false);
 			RunPhase(all, "LateUpdate");
+			RunPhase(all, "OnGUI");
 			inEndOfFrame = true;
 			try
 			{
