@@ -13,6 +13,7 @@ namespace UnityEngine
 	// the bytes; a Component type -> that component on a new GameObject; Material -> a Material
 	// with no shader; any other Object type -> its parameterless constructor. The object gets the
 	// asset name, and loading the same asset and type again gives the same object.
+	// A GameObject entry holding {"animation":{"clip":"run","length":1.0}} gets an Animation with that clip.
 	public sealed class AssetBundle : Object
 	{
 		ZipArchive zip;
@@ -85,7 +86,9 @@ namespace UnityEngine
 			}
 			if (type == typeof(GameObject))
 			{
-				o = new GameObject(name);
+				GameObject go = new GameObject(name);
+				AddAnimation(go, entry);
+				o = go;
 			}
 			else if (type == typeof(Texture) || type == typeof(Texture2D))
 			{
@@ -113,6 +116,32 @@ namespace UnityEngine
 			o.name = name;
 			loaded.Add(key, o);
 			return o;
+		}
+
+		static void AddAnimation(GameObject go, ZipArchiveEntry entry)
+		{
+			try
+			{
+				using (Stream s = entry.Open())
+				using (System.Text.Json.JsonDocument doc = System.Text.Json.JsonDocument.Parse(s))
+				{
+					System.Text.Json.JsonElement a;
+					if (doc.RootElement.ValueKind != System.Text.Json.JsonValueKind.Object || !doc.RootElement.TryGetProperty("animation", out a))
+					{
+						return;
+					}
+					AnimationClip clip = new AnimationClip();
+					clip.name = a.GetProperty("clip").GetString();
+					clip.length = a.GetProperty("length").GetSingle();
+					Animation anim = go.AddComponent<Animation>();
+					anim.clip = clip;
+					anim.AddClip(clip, clip.name);
+				}
+			}
+			catch (Exception)
+			{
+				// not a JSON description: a bare GameObject
+			}
 		}
 
 		// With true, the objects loaded from this bundle are destroyed too.

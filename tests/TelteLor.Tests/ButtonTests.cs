@@ -18,11 +18,12 @@ namespace TelteLor.Tests
 	{
 		ButtonCalls rec;
 		SoundEffectModule sfx;
-		AudioClip clip = AudioClip.Create("click", 100, 1, 44100, false);
+		AudioClip clip;
 
 		public ButtonTests()
 		{
 			InputModule.layer = 0;
+			clip = AudioClip.Create("click", 100, 1, 44100, false);
 			rec = new GameObject("receiver").AddComponent<ButtonCalls>();
 			sfx = Make<SoundEffectModule>("sfx", s => s.default_button_touch = AudioClip.Create("default", 100, 1, 44100, false));
 		}

@@ -26,6 +26,8 @@ namespace TelteLor.Tests
 			revision = MultiLangTable.revision_id;
 			rec = new GameObject("receiver").AddComponent<ComboCalls>();
 			Font font = new Font("Arial");
+			// The combo is added before its drop button, so it updates first: in the other order it
+			// sees the release that opened the list and closes it in the same frame.
 			combo = Make<ComboControl>("combo", c =>
 			{
 				c.btn_drop = Make<ButtonControl>("drop", b =>

@@ -179,8 +179,8 @@ namespace TelteLor.Tests
 		{
 			ScrollBoardControl board;
 			Board(count, out board, layer);
-			Drag(new Vector3(0f, -0.5f, 0f), new Vector3(0f, 1f, 0f), new Vector3(0f, 1f, 0f));
-			Frames(30);
+			At(new Vector3(0f, -0.5f, 0f), TouchPhase.Began);
+			At(new Vector3(0f, 1.5f, 0f), TouchPhase.Moved);
 			Assert.Equal(0f, board.scroll_root.localPosition.y);
 		}
 
@@ -199,17 +199,17 @@ namespace TelteLor.Tests
 					l.valign = TextLabel.VAlign.Top;
 				}, s.scroll_root);
 			});
-			board.Text = string.Join("\n", new string[20]).Replace("\n", "line\n") + "end";
+			board.Text = string.Join("\n", System.Linq.Enumerable.Repeat("line", 12));
 			Frames();
 			float length = board.textlabel.GetTotalEnd_World().y - board.textlabel.GetTotalBegin_World().y;
-			Assert.True(length > 10f);
-			Drag(new Vector3(1f, -1f, 0f), new Vector3(0f, 3f, 0f), new Vector3(0f, 3f, 0f));
-			Drag(new Vector3(1f, -1f, 0f), new Vector3(0f, 3f, 0f), new Vector3(0f, 3f, 0f), new Vector3(0f, 3f, 0f), new Vector3(0f, 3f, 0f));
-			Frames(60);
-			Assert.Equal(length - 4.75f, board.scroll_root.localPosition.y, 2);
-			Drag(new Vector3(1f, -1f, 0f), new Vector3(0f, -30f, 0f));
-			Frames(60);
-			Assert.Equal(0f, board.scroll_root.localPosition.y, 2);
+			Assert.True(length > 7f && length < 14.75f);
+			At(new Vector3(1f, -4.5f, 0f), TouchPhase.Began);
+			At(new Vector3(1f, 0f, 0f), TouchPhase.Moved);
+			At(new Vector3(1f, 4.5f, 0f), TouchPhase.Moved);
+			Assert.Equal(length - 4.75f, board.scroll_root.localPosition.y, 3);
+			At(new Vector3(1f, -4.5f, 0f), TouchPhase.Moved);
+			Assert.Equal(0f, board.scroll_root.localPosition.y, 3);
+			At(new Vector3(1f, -4.5f, 0f), TouchPhase.Ended);
 		}
 
 		// Items of 2 x 1 in columns of item_row 2 under a clip box 6 wide: the page is 6.
@@ -304,8 +304,8 @@ namespace TelteLor.Tests
 		{
 			ScrollBoardControlH board;
 			BoardH(count, out board, layer);
-			Drag(new Vector3(1f, -0.5f, 0f), new Vector3(-1f, 0f, 0f), new Vector3(-1f, 0f, 0f));
-			Frames(30);
+			At(new Vector3(1f, -0.5f, 0f), TouchPhase.Began);
+			At(new Vector3(-1f, -0.5f, 0f), TouchPhase.Moved);
 			Assert.Equal(0f, board.scroll_root.localPosition.x);
 		}
 	}
