@@ -10,7 +10,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-public class EchoServer : IDisposable
+public class EchoServer
 {
 	readonly object sync = new object();
 	readonly List<TcpClient> clients = new List<TcpClient>();
@@ -69,11 +69,6 @@ public class EchoServer : IDisposable
 		{
 			t.Join(1000);
 		}
-	}
-
-	public void Dispose()
-	{
-		Stop();
 	}
 
 	void AcceptLoop(object state)

@@ -20,7 +20,7 @@ namespace UnityEngine
 	}
 
 	// No Java here: a stand-in of a Java object subclasses this and answers calls in Invoke.
-	public class AndroidJavaObject : IDisposable
+	public class AndroidJavaObject
 	{
 		public virtual object Invoke(string methodName, object[] args)
 		{
@@ -30,11 +30,6 @@ namespace UnityEngine
 		public void Call(string methodName, params object[] args)
 		{
 			Invoke(methodName, args);
-		}
-
-		public ReturnType Call<ReturnType>(string methodName, params object[] args)
-		{
-			return Convert<ReturnType>(Invoke(methodName, args));
 		}
 
 		internal static T Convert<T>(object value)
@@ -48,10 +43,6 @@ namespace UnityEngine
 				return (T)value;
 			}
 			return (T)System.Convert.ChangeType(value, typeof(T));
-		}
-
-		public virtual void Dispose()
-		{
 		}
 	}
 
@@ -69,11 +60,6 @@ namespace UnityEngine
 			classes[className] = statics;
 		}
 
-		public static void Unregister(string className)
-		{
-			classes.Remove(className);
-		}
-
 		public AndroidJavaClass(string className)
 		{
 			if (!classes.TryGetValue(className, out statics))
@@ -85,11 +71,6 @@ namespace UnityEngine
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
 		{
 			return Convert<ReturnType>(statics.Invoke(methodName, args));
-		}
-
-		public void CallStatic(string methodName, params object[] args)
-		{
-			statics.Invoke(methodName, args);
 		}
 	}
 }

@@ -1,19 +1,8 @@
 // Stand-in for the Unity engine (not Unity): only the members that src/ calls.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum WrapMode
-	{
-		Default = 0,
-		Once = 1,
-		Clamp = 1,
-		Loop = 2,
-		PingPong = 4,
-		ClampForever = 8,
-	}
-
 	public enum QueueMode
 	{
 		CompleteOthers = 0,
@@ -25,7 +14,6 @@ namespace UnityEngine
 	{
 		public float length;
 		public float frameRate = 60f;
-		public WrapMode wrapMode;
 	}
 
 	[System.Serializable]
@@ -33,23 +21,18 @@ namespace UnityEngine
 	{
 		public string name;
 		public AnimationClip clip;
-		public float time;
-		public float speed = 1f;
-		public float weight;
 		public bool enabled;
-		public WrapMode wrapMode;
 
 		public float length { get { return clip != null ? clip.length : 0f; } }
 	}
 
 	// Legacy Animation. Playing only marks states as playing; time does not move on its own,
 	// so a clip plays until Stop or until another clip is played in its place.
-	public class Animation : Behaviour, IEnumerable
+	public class Animation : Behaviour
 	{
 		readonly List<AnimationState> states = new List<AnimationState>();
 
 		public AnimationClip clip;
-		public WrapMode wrapMode;
 
 		public AnimationState this[string name]
 		{
@@ -59,13 +42,7 @@ namespace UnityEngine
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			states.RemoveAll(s => s.name == newName);
-			states.Add(new AnimationState { name = newName, clip = clip, wrapMode = clip.wrapMode });
-		}
-
-		public AnimationClip GetClip(string name)
-		{
-			AnimationState s = this[name];
-			return s != null ? s.clip : null;
+			states.Add(new AnimationState { name = newName, clip = clip });
 		}
 
 		public bool isPlaying
@@ -105,18 +82,10 @@ namespace UnityEngine
 				if (s != target)
 				{
 					s.enabled = false;
-					s.weight = 0f;
 				}
 			}
 			target.enabled = true;
-			target.time = 0f;
-			target.weight = 1f;
 			return true;
-		}
-
-		public void CrossFade(string animation, float fadeLength = 0.3f)
-		{
-			Play(animation);
 		}
 
 		// PlayNow, or nothing playing, starts the clip at once; otherwise the request is dropped
@@ -136,14 +105,7 @@ namespace UnityEngine
 			foreach (AnimationState s in states)
 			{
 				s.enabled = false;
-				s.time = 0f;
-				s.weight = 0f;
 			}
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			return states.ToArray().GetEnumerator();
 		}
 	}
 }

@@ -66,11 +66,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public bool Contains(string name)
-		{
-			return Find(name) != null;
-		}
-
 		public Object Load(string name, Type type)
 		{
 			ZipArchiveEntry entry = Find(name);
@@ -141,24 +136,6 @@ namespace UnityEngine
 			catch (Exception)
 			{
 				// not a JSON description: a bare GameObject
-			}
-		}
-
-		// With true, the objects loaded from this bundle are destroyed too.
-		public void Unload(bool unloadAllLoadedObjects)
-		{
-			if (unloadAllLoadedObjects)
-			{
-				foreach (Object o in loaded.Values)
-				{
-					Object.DestroyImmediate(o);
-				}
-			}
-			loaded.Clear();
-			if (zip != null)
-			{
-				zip.Dispose();
-				zip = null;
 			}
 		}
 	}

@@ -13,16 +13,6 @@ namespace UnityEngine
 		{
 			m_types = new Type[] { requiredComponent };
 		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2)
-		{
-			m_types = new Type[] { requiredComponent, requiredComponent2 };
-		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_types = new Type[] { requiredComponent, requiredComponent2, requiredComponent3 };
-		}
 	}
 
 	// Scripts with it also get their callbacks while Application.isPlaying is false.

@@ -14,9 +14,6 @@ namespace UnityEngine
 			m_extents = size * 0.5f;
 		}
 
-		public Vector3 center { get { return m_center; } set { m_center = value; } }
-		public Vector3 size { get { return m_extents * 2f; } set { m_extents = value * 0.5f; } }
-		public Vector3 extents { get { return m_extents; } set { m_extents = value; } }
 		public Vector3 min { get { return m_center - m_extents; } }
 		public Vector3 max { get { return m_center + m_extents; } }
 
@@ -24,11 +21,6 @@ namespace UnityEngine
 		{
 			m_extents = (max - min) * 0.5f;
 			m_center = min + m_extents;
-		}
-
-		public override string ToString()
-		{
-			return "Center: " + m_center + ", Extents: " + m_extents;
 		}
 	}
 }

@@ -19,12 +19,6 @@ namespace UnityEngine
 			Input.EndFrame();
 		}
 
-		public static void Step(int frames, float deltaTime)
-		{
-			for (int i = 0; i < frames; ++i)
-				Step(deltaTime);
-		}
-
 		// Destroys every object and puts the engine classes back to their start values: each
 		// class's static ResetState() (or Reset()) is called; a class with neither has its public
 		// static readonly lists and dictionaries cleared. Debug.onLog is kept.

@@ -6,19 +6,13 @@ namespace UnityEngine
 	public enum FontStyle
 	{
 		Normal = 0,
-		Bold = 1,
-		Italic = 2,
-		BoldAndItalic = 3,
 	}
 
 	public struct CharacterInfo
 	{
-		public int index;
 		public Rect uv;
 		public Rect vert;
 		public float width;
-		public int size;
-		public FontStyle style;
 		public bool flipped;
 	}
 
@@ -41,10 +35,6 @@ namespace UnityEngine
 
 		// Called whenever a request added characters to the font texture.
 		public FontTextureRebuildCallback textureRebuildCallback;
-
-		public Font()
-		{
-		}
 
 		public Font(string name)
 		{
@@ -118,9 +108,6 @@ namespace UnityEngine
 				return false;
 			}
 			float advance = IsWide(ch) ? size : size * 0.5f;
-			info.index = ch;
-			info.size = size;
-			info.style = style;
 			info.flipped = false;
 			info.width = advance;
 			float u = (cell % Grid) / (float)Grid;

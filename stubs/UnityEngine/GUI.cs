@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public class GUIStyle
 	{
-		public string name = "";
 	}
 
 	// Immediate-mode GUI without a screen. A test types with GUI.TypeText(controlName, text):
@@ -49,19 +48,9 @@ namespace UnityEngine
 			return focused;
 		}
 
-		public static string TextField(Rect position, string text)
-		{
-			return TextField(position, text, -1, null);
-		}
-
 		public static string TextField(Rect position, string text, GUIStyle style)
 		{
 			return TextField(position, text, -1, style);
-		}
-
-		public static string TextField(Rect position, string text, int maxLength)
-		{
-			return TextField(position, text, maxLength, null);
 		}
 
 		public static string TextField(Rect position, string text, int maxLength, GUIStyle style)

@@ -45,12 +45,6 @@ namespace UnityEngine
 
 		public bool activeSelf { get { return m_activeSelf; } }
 
-		public bool active
-		{
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
-		}
-
 		public bool activeInHierarchy
 		{
 			get
@@ -103,29 +97,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponents<T>()
-		{
-			List<T> list = new List<T>();
-			foreach (Component c in m_components)
-			{
-				if (c is T && !c.m_destroyed)
-					list.Add((T)(object)c);
-			}
-			return list.ToArray();
-		}
-
-		// Searches this object, then its children depth first; inactive objects are skipped.
-		public T GetComponentInChildren<T>()
-		{
-			T[] all = GetComponentsInChildren<T>(false);
-			return all.Length > 0 ? all[0] : default(T);
-		}
-
-		public T[] GetComponentsInChildren<T>()
-		{
-			return GetComponentsInChildren<T>(false);
-		}
-
 		// This object first, then each child depth first. Objects that are not active in the
 		// hierarchy are left out unless includeInactive is set.
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -152,20 +123,6 @@ namespace UnityEngine
 				CollectInChildren(child, includeInactive, list);
 		}
 
-		// This object, then each parent up to the root; inactive objects are skipped.
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_transform; !ReferenceEquals(t, null); t = t.m_parent)
-			{
-				if (!t.m_gameObject.activeInHierarchy)
-					continue;
-				T c = t.m_gameObject.GetComponent<T>();
-				if (c != null)
-					return c;
-			}
-			return default(T);
-		}
-
 		// Calls the named method, of any access, with zero or one parameter on every script of
 		// this GameObject. Nothing is sent to an inactive GameObject.
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
@@ -175,34 +132,7 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		// Same as SendMessage, on this GameObject and every active child below it.
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			List<GameObject> targets = new List<GameObject>();
-			World.CollectTree(m_transform, targets);
-			bool got = false;
-			foreach (GameObject go in targets)
-				got |= World.Deliver(go, methodName, parameter);
-			if (!got && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-
-		// Same as SendMessage, on this GameObject and then each parent.
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			List<GameObject> targets = new List<GameObject>();
-			for (Transform t = m_transform; !ReferenceEquals(t, null); t = t.m_parent)
-				targets.Add(t.m_gameObject);
-			bool got = false;
-			foreach (GameObject go in targets)
-				got |= World.Deliver(go, methodName, value);
-			if (!got && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
 		// Legacy shortcuts: the first component of that kind, or null.
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
 	}
 }

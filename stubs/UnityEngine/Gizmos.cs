@@ -14,13 +14,12 @@ namespace UnityEngine
 			WireCube,
 		}
 
-		// Line: a = from, b = to. Sphere: a = center, radius. WireCube: a = center, b = size.
+		// Line: a = from, b = to. Sphere: a = center. WireCube: a = center, b = size.
 		public struct Drawn
 		{
 			public Kind kind;
 			public Vector3 a;
 			public Vector3 b;
-			public float radius;
 			public Color color;
 		}
 
@@ -42,7 +41,7 @@ namespace UnityEngine
 
 		public static void DrawSphere(Vector3 center, float radius)
 		{
-			drawn.Add(new Drawn { kind = Kind.Sphere, a = center, radius = radius, color = color });
+			drawn.Add(new Drawn { kind = Kind.Sphere, a = center, color = color });
 		}
 
 		public static void DrawWireCube(Vector3 center, Vector3 size)

@@ -16,8 +16,6 @@ namespace UnityEngine
 	{
 		public int fingerId;
 		public Vector2 position;
-		public Vector2 deltaPosition;
-		public float deltaTime;
 		public TouchPhase phase;
 		public int tapCount;
 	}

@@ -50,9 +50,7 @@ namespace UnityEngine
 		const string MainTex = "_MainTex";
 		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 		readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 		readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
-		readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
 
 		internal Renderer instance_owner;
 
@@ -71,9 +69,7 @@ namespace UnityEngine
 			name = source.name;
 			colors = new Dictionary<string, Color>(source.colors);
 			textures = new Dictionary<string, Texture>(source.textures);
-			floats = new Dictionary<string, float>(source.floats);
 			offsets = new Dictionary<string, Vector2>(source.offsets);
-			scales = new Dictionary<string, Vector2>(source.scales);
 		}
 
 		internal override Object CloneAsset()
@@ -97,17 +93,6 @@ namespace UnityEngine
 		{
 			get { Vector2 v; return offsets.TryGetValue(MainTex, out v) ? v : new Vector2(0f, 0f); }
 			set { offsets[MainTex] = value; }
-		}
-
-		public Vector2 mainTextureScale
-		{
-			get { Vector2 v; return scales.TryGetValue(MainTex, out v) ? v : new Vector2(1f, 1f); }
-			set { scales[MainTex] = value; }
-		}
-
-		public bool HasProperty(string propertyName)
-		{
-			return colors.ContainsKey(propertyName) || textures.ContainsKey(propertyName) || floats.ContainsKey(propertyName);
 		}
 
 		public void SetColor(string propertyName, Color value)
@@ -135,17 +120,6 @@ namespace UnityEngine
 		public Texture GetTexture(int nameID)
 		{
 			return GetTexture(Shader.IDToName(nameID));
-		}
-
-		public void SetFloat(string propertyName, float value)
-		{
-			floats[propertyName] = value;
-		}
-
-		public float GetFloat(string propertyName)
-		{
-			float f;
-			return floats.TryGetValue(propertyName, out f) ? f : 0f;
 		}
 	}
 }

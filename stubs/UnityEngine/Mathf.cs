@@ -6,11 +6,8 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public const float Rad2Deg = (float)(180.0 / Math.PI);
-		public const float Deg2Rad = (float)(Math.PI / 180.0);
 
 		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int v) { return Math.Abs(v); }
-		public static float Atan(float f) { return (float)Math.Atan(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Tan(float f) { return (float)Math.Tan(f); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
@@ -22,15 +19,6 @@ namespace UnityEngine
 
 		// When min > max the value is compared with min first, so it is not kept between them.
 		public static float Clamp(float value, float min, float max)
-		{
-			if (value < min)
-				value = min;
-			else if (value > max)
-				value = max;
-			return value;
-		}
-
-		public static int Clamp(int value, int min, int max)
 		{
 			if (value < min)
 				value = min;

@@ -10,8 +10,6 @@ namespace UnityEngine
 		Color32[] _colors32 = new Color32[0];
 		int[] _triangles = new int[0];
 
-		public bool isDynamic { get; private set; }
-		public Bounds bounds { get; set; }
 		public int vertexCount { get { return _vertices.Length; } }
 
 		public Vector3[] vertices
@@ -38,7 +36,7 @@ namespace UnityEngine
 			set { _colors32 = value == null ? new Color32[0] : (Color32[])value.Clone(); }
 		}
 
-		// Indices past the vertex array are refused with an error; a good array also refits the bounds.
+		// Indices past the vertex array are refused with an error.
 		public int[] triangles
 		{
 			get { return (int[])_triangles.Clone(); }
@@ -54,13 +52,11 @@ namespace UnityEngine
 					}
 				}
 				_triangles = (int[])t.Clone();
-				RecalculateBounds();
 			}
 		}
 
 		public void MarkDynamic()
 		{
-			isDynamic = true;
 		}
 
 		public void Clear()
@@ -75,25 +71,10 @@ namespace UnityEngine
 			_uv = new Vector2[0];
 			_colors32 = new Color32[0];
 			_triangles = new int[0];
-			bounds = new Bounds();
 		}
 
 		public void RecalculateBounds()
 		{
-			if (_vertices.Length == 0)
-			{
-				bounds = new Bounds();
-				return;
-			}
-			Vector3 min = _vertices[0];
-			Vector3 max = _vertices[0];
-			foreach (Vector3 v in _vertices)
-			{
-				min = new Vector3(System.Math.Min(min.x, v.x), System.Math.Min(min.y, v.y), System.Math.Min(min.z, v.z));
-				max = new Vector3(System.Math.Max(max.x, v.x), System.Math.Max(max.y, v.y), System.Math.Max(max.z, v.z));
-			}
-			bounds = new Bounds(new Vector3((min.x + max.x) * 0.5f, (min.y + max.y) * 0.5f, (min.z + max.z) * 0.5f),
-				new Vector3(max.x - min.x, max.y - min.y, max.z - min.z));
 		}
 	}
 

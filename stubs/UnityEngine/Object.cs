@@ -7,14 +7,9 @@ namespace UnityEngine
 	[Flags]
 	public enum HideFlags
 	{
-		None = 0,
 		HideInHierarchy = 1,
-		HideInInspector = 2,
 		DontSaveInEditor = 4,
 		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
 		HideAndDontSave = 61
 	}
 
@@ -102,15 +97,10 @@ namespace UnityEngine
 			return name + " (" + GetType().FullName + ")";
 		}
 
-		// Takes effect at the end of the current frame (EngineLoop.Step), or t seconds later.
+		// Takes effect at the end of the current frame (EngineLoop.Step).
 		public static void Destroy(Object obj)
 		{
 			World.ScheduleDestroy(obj, 0f);
-		}
-
-		public static void Destroy(Object obj, float t)
-		{
-			World.ScheduleDestroy(obj, t);
 		}
 
 		public static void DestroyImmediate(Object obj)

@@ -16,19 +16,12 @@ namespace UnityEngine
 
 		public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
 		public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
-
-		public Vector3 GetPoint(float distance)
-		{
-			return m_origin + m_direction * distance;
-		}
 	}
 
 	public struct RaycastHit
 	{
-		public Vector3 point { get; internal set; }
 		public float distance { get; internal set; }
 		public Collider collider { get; internal set; }
-		public Transform transform { get { return ReferenceEquals(collider, null) ? null : collider.transform; } }
 	}
 
 	public static class Physics
@@ -130,7 +123,6 @@ namespace UnityEngine
 				return false;
 			if (tmin < 0f || tmin > maxDistance || tmin > tmax)
 				return false;
-			hitInfo.point = ray.GetPoint(tmin);
 			hitInfo.distance = tmin;
 			hitInfo.collider = this;
 			return true;

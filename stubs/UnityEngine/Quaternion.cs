@@ -187,10 +187,5 @@ namespace UnityEngine
 		{
 			return HashCode.Combine(x, y, z, w);
 		}
-
-		public override string ToString()
-		{
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
-		}
 	}
 }

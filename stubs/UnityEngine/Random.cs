@@ -13,15 +13,6 @@ namespace UnityEngine
 			return min + (max - min) * value;
 		}
 
-		// Int ranges exclude max; an empty range returns min.
-		public static int Range(int min, int max)
-		{
-			if (max <= min)
-				return min;
-			lock (gate)
-				return rng.Next(min, max);
-		}
-
 		// Uniform in [0, 1], both ends included.
 		public static float value
 		{

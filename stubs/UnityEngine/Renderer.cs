@@ -48,20 +48,16 @@ namespace UnityEngine
 	public class SkinnedMeshRenderer : Renderer
 	{
 		public Transform[] bones;
-		public Transform rootBone;
-		public Mesh sharedMesh;
 		public Bounds localBounds;
 	}
 
-	// Keeps what it is given so a test can read back the points, colours and widths.
+	// Keeps what it is given so a test can read back the points, start colour and end width.
 	public class LineRenderer : Renderer
 	{
 		Vector3[] points = new Vector3[0];
 
 		public bool useWorldSpace = true;
 		public Color startColor = Color.white;
-		public Color endColor = Color.white;
-		public float startWidth = 1f;
 		public float endWidth = 1f;
 
 		public int positionCount
@@ -98,12 +94,10 @@ namespace UnityEngine
 		public void SetColors(Color start, Color end)
 		{
 			startColor = start;
-			endColor = end;
 		}
 
 		public void SetWidth(float start, float end)
 		{
-			startWidth = start;
 			endWidth = end;
 		}
 	}

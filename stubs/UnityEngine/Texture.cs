@@ -49,11 +49,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public Color32[] GetPixels32()
-		{
-			return GetPixels32(0);
-		}
-
 		public Color32[] GetPixels32(int miplevel)
 		{
 			if (pixels == null)

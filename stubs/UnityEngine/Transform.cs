@@ -1,12 +1,11 @@
 // Stand-in for the Unity engine (not Unity): only the members that src/ calls.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	// Position, rotation and scale relative to the parent. World values go through the parent
 	// chain as translate * rotate * scale, so a negative parent scale mirrors points correctly.
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform m_parent;
 		internal readonly List<Transform> m_children = new List<Transform>();
@@ -51,12 +50,6 @@ namespace UnityEngine
 			set { m_localScale = value; Changed(); }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return m_localRotation.eulerAngles; }
-			set { localRotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 position
 		{
 			get { return ReferenceEquals(m_parent, null) ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
@@ -68,12 +61,6 @@ namespace UnityEngine
 		{
 			get { return ReferenceEquals(m_parent, null) ? m_localRotation : m_parent.rotation * m_localRotation; }
 			set { localRotation = ReferenceEquals(m_parent, null) ? value : Quaternion.Inverse(m_parent.rotation) * value; }
-		}
-
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
 		}
 
 		// Scale along this transform's own axes in world space, keeping the sign of mirrored axes.
@@ -91,7 +78,6 @@ namespace UnityEngine
 
 		public Vector3 forward { get { return rotation * new Vector3(0f, 0f, 1f); } }
 		public Vector3 right { get { return rotation * new Vector3(1f, 0f, 0f); } }
-		public Vector3 up { get { return rotation * new Vector3(0f, 1f, 0f); } }
 
 		public Vector3 TransformPoint(Vector3 position)
 		{
@@ -118,17 +104,6 @@ namespace UnityEngine
 			return Unscale(Quaternion.Inverse(m_localRotation) * v);
 		}
 
-		// Rotation only.
-		public Vector3 TransformDirection(Vector3 direction)
-		{
-			return rotation * direction;
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 direction)
-		{
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
 		Vector3 Unscale(Vector3 v)
 		{
 			return new Vector3(Div(v.x, m_localScale.x), Div(v.y, m_localScale.y), Div(v.z, m_localScale.z));
@@ -139,39 +114,11 @@ namespace UnityEngine
 			return b == 0f ? 0f : a / b;
 		}
 
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position, new Vector3(0f, 1f, 0f));
-		}
-
-		public void LookAt(Vector3 worldPosition)
-		{
-			LookAt(worldPosition, new Vector3(0f, 1f, 0f));
-		}
-
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-		{
-			Vector3 dir = worldPosition - position;
-			if (dir.sqrMagnitude > 1e-12f)
-				rotation = Quaternion.LookRotation(dir, worldUp);
-		}
-
 		// Same as SetParent(value, true): the world position, rotation and scale are kept.
 		public Transform parent
 		{
 			get { return m_parent; }
 			set { SetParent(value, true); }
-		}
-
-		public Transform root
-		{
-			get
-			{
-				Transform t = this;
-				while (!ReferenceEquals(t.m_parent, null))
-					t = t.m_parent;
-				return t;
-			}
 		}
 
 		public void SetParent(Transform parent)
@@ -222,41 +169,6 @@ namespace UnityEngine
 		static float Keep(float world, float parentScale, float fallback)
 		{
 			return parentScale == 0f ? fallback : world / parentScale;
-		}
-
-		public int childCount { get { return m_children.Count; } }
-
-		public Transform GetChild(int index)
-		{
-			return m_children[index];
-		}
-
-		// A direct child by name, or a path of names separated by '/'.
-		public Transform Find(string name)
-		{
-			Transform cur = this;
-			foreach (string part in name.Split('/'))
-			{
-				Transform next = null;
-				foreach (Transform c in cur.m_children)
-				{
-					if (c.name == part)
-					{
-						next = c;
-						break;
-					}
-				}
-				if (ReferenceEquals(next, null))
-					return null;
-				cur = next;
-			}
-			return cur;
-		}
-
-		// Enumerates the direct children, as a copy taken when the loop starts.
-		public IEnumerator GetEnumerator()
-		{
-			return new List<Transform>(m_children).GetEnumerator();
 		}
 	}
 }

@@ -19,13 +19,9 @@ namespace UnityEngine
 		volatile bool done;
 		byte[] data = new byte[0];
 		string failure;
-		AssetBundle bundle;
-
-		public string url { get; private set; }
 
 		public WWW(string url)
 		{
-			this.url = url;
 			if (url != null && (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)))
 			{
 				Task.Run(() => Fetch(url));
@@ -111,11 +107,7 @@ namespace UnityEngine
 			return address;
 		}
 
-		public bool isDone { get { return done; } }
-
 		public bool keepWaiting { get { return !done; } }
-
-		public float progress { get { return done ? 1f : 0f; } }
 
 		// Null on success; set for a missing file, a failed connection or an HTTP status >= 400.
 		public string error { get { return done ? failure : null; } }
@@ -140,18 +132,6 @@ namespace UnityEngine
 				Texture2D t = new Texture2D(2, 2);
 				t.LoadImage(bytes);
 				return t;
-			}
-		}
-
-		public AssetBundle assetBundle
-		{
-			get
-			{
-				if (bundle == null && done && failure == null)
-				{
-					bundle = AssetBundle.FromBytes(data, url);
-				}
-				return bundle;
 			}
 		}
 

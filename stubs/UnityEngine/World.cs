@@ -608,15 +608,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine, IEnumerator e)
-		{
-			foreach (Coroutine c in coroutines.ToArray())
-			{
-				if (ReferenceEquals(c.m_owner, owner) && (ReferenceEquals(c, routine) || (e != null && ReferenceEquals(c.m_routine, e))))
-					Finish(c, false);
-			}
-		}
-
 		// Resumes the coroutines whose wait is over: a later frame, seconds that run out by the
 		// end of this frame, custom waits, or the end of this frame.
 		internal static void ResumeCoroutines(bool endOfFrame)

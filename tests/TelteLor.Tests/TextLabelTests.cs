@@ -28,6 +28,18 @@ namespace TelteLor.Tests
 		}
 
 		[Fact]
+		public void TheFontIsAskedForTheLettersAtTheLabelsSize()
+		{
+			TextLabel l = Label("ab");
+			Frames();
+			CharacterInfo ci;
+			Assert.True(l.font.GetCharacterInfo('b', out ci, 32));
+			Assert.True(l.font.GetCharacterInfo('하', out ci, 32));
+			Assert.False(l.font.GetCharacterInfo('c', out ci, 32));
+			Assert.False(l.font.GetCharacterInfo('a', out ci, 20));
+		}
+
+		[Fact]
 		public void OutlineDoublesTheQuadsAndTheMaterialIsSharedPerShader()
 		{
 			TextLabel a = Label("ab", 32, l => { l.outline = true; l.render_queue_offset = 2; });
