@@ -144,6 +144,7 @@ namespace TelteLor.Tests
 			Assert.Equal(46, am.check_n_load_result.download_count);
 			Assert.Equal(46, BundleRequests().Distinct().Count());
 			Assert.Equal(100f, am.GetCurrentProgress());
+			Assert.True(am.GetCurrentFreeSpace() >= 30);
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "res_caches", KYUtil.GetMD5HashFromString("movie_android.dlu_9"))));
 			Assert.Null(JsonDic.ReadFromFile(VersionFile()));
 			Assert.Equal(Json.Serialize(Table(t => 3.0)), Json.Serialize(JsonDic.ReadFromFile(VersionFile(), "key")));
