@@ -98,18 +98,12 @@ namespace TelteLor.UI
 		/// </summary>
 		public ClipState ClipRect_UVFlipped(Vector3 clip_begin, Vector3 clip_end, ref Vector2 pos1, ref Vector2 pos2, ref Vector2 uv1, ref Vector2 uv2)
 		{
-			ClipState state = TestRect(clip_begin, clip_end, pos1, pos2);
-			if (state == ClipState.Entire)
-			{
-				return state;
-			}
-			ClipAxis(Mathf.Min(clip_begin.x, clip_end.x), Mathf.Max(clip_begin.x, clip_end.x), ref pos1.x, ref pos2.x, ref uv1.y, ref uv2.y);
-			ClipAxis(Mathf.Min(clip_begin.y, clip_end.y), Mathf.Max(clip_begin.y, clip_end.y), ref pos1.y, ref pos2.y, ref uv1.x, ref uv2.x);
-			if (state == ClipState.Invisible)
-			{
-				return state;
-			}
-			return ClipState.InsertedAndChanged;
+			Vector2 flipped_uv1 = new Vector2(uv1.y, uv1.x);
+			Vector2 flipped_uv2 = new Vector2(uv2.y, uv2.x);
+			ClipState state = ClipRect(clip_begin, clip_end, ref pos1, ref pos2, ref flipped_uv1, ref flipped_uv2);
+			uv1 = new Vector2(flipped_uv1.y, flipped_uv1.x);
+			uv2 = new Vector2(flipped_uv2.y, flipped_uv2.x);
+			return state;
 		}
 
 		/// <summary>
