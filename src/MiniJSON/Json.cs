@@ -200,9 +200,9 @@ namespace TelteLor.MiniJSON {
                 continue;
             default:
                 if(nextToken == Parser.TOKEN.CURLY_OPEN){
-                  // Only the first element builds the map, and ParseFastDic depends on it being
+                  // Only the first object builds the map, and ParseFastDic depends on it being
                   // set.
-                  if(array.Count==0){
+                  if(key_map==null){
                     JsonDic jdic=ParseFastDic_First(out key_map);
                     array.Add(jdic);
                   }

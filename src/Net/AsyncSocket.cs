@@ -216,7 +216,12 @@ namespace TelteLor.Net
             socket = null;
             if (temp != null)
             {
-                temp.Shutdown(SocketShutdown.Both);
+                // A socket that never connected has nothing to shut down, and Socket.Shutdown
+                // throws on it.
+                if (temp.Connected)
+                {
+                    temp.Shutdown(SocketShutdown.Both);
+                }
                 temp.Close();
                 temp = null;
             }

@@ -258,7 +258,23 @@ namespace TelteLor.Scene
 		
 		public IEnumerator Load_ServerListTable()
 	    {
-			yield break;
+			string json_url = MakeURL("server_list.json");
+			
+			var www = new WWW(json_url);
+	       	{
+				yield return www;
+				
+				if(www.error!=null)
+				{
+					Debug.LogError("load server list table fail : " + json_url);
+				}
+				else
+				{
+					Debug.Log("load server list table:"+www.text);
+		
+					server_list = Json.Deserialize(www.text) as JsonDic;
+				}
+			}
 		}
 		
 		public IEnumerator Load_VersionTable()
@@ -398,6 +414,7 @@ namespace TelteLor.Scene
 		
 		public IEnumerator Check_n_Load(bool is_slow_unzip)
 		{
+		    load_complete = false;
 		    var ie = Check_AssetUpdate();
 		    while (ie.MoveNext())
 		    {
@@ -459,6 +476,7 @@ namespace TelteLor.Scene
 		IEnumerator _PreDownload_AssetBundles()
 		{
 			predownload_complete = false;
+			cancel_predownload = false;
 			
 			while(preparing_bundle)
 			{

@@ -745,9 +745,10 @@ namespace TelteLor.UI
                 // try cache!!
                 if (Application.isPlaying && !repeat_mode)
                 {
-                    // Shared cached meshes carry white vertex colors. Only a white sprite can use
-                    // them, because any tint has to be baked into its own mesh.
-                    if (color == white_color)
+                    // Shared cached meshes carry white vertex colors and the whole texture's UVs.
+                    // Only a white sprite that shows the whole texture can use them, because any
+                    // tint or UV rect has to be baked into its own mesh.
+                    if (color == white_color && uv_size.x == -1f && uv_size.y == -1f)
                     {
                         // this sprite has no color effect, it can be share mesh, use currently cached mesh!
                         if (cached_meshes == null) MakeCachedMeshs();

@@ -105,13 +105,18 @@ namespace TelteLor.Tests
 		{
 			bool done = false;
 			am.StartCoroutine(After(c, () => done = true));
+			return Until(() => done);
+		}
+
+		static bool Until(Func<bool> done)
+		{
 			Stopwatch sw = Stopwatch.StartNew();
-			while (!done && sw.Elapsed.TotalSeconds < 20)
+			while (!done() && sw.Elapsed.TotalSeconds < 20)
 			{
 				EngineLoop.Step(0.05f);
 				Thread.Sleep(1);
 			}
-			return done;
+			return done();
 		}
 
 		static IEnumerator After(Coroutine c, Action a)
@@ -172,6 +177,19 @@ namespace TelteLor.Tests
 			Assert.Empty(BundleRequests());
 		}
 
+		[Fact]
+		public void ARetryAfterAFailedCheckIsIncompleteUntilItEnds()
+		{
+			am.SetDownloadUrl(server.url + "/nowhere");
+			Assert.True(CheckAndLoad());
+			am.SetDownloadUrl(server.url + "/cdn");
+			Coroutine retry = am.StartCoroutine(am.Check_n_Load(false));
+			Assert.False(am.IsComplete());
+			Assert.True(Done(retry));
+			Assert.True(am.IsComplete());
+			Assert.True(am.GetCheckResult());
+		}
+
 		[Theory]
 		[InlineData("wrong checksum")]
 		[InlineData("missing")]
@@ -206,6 +224,29 @@ namespace TelteLor.Tests
 			Assert.True(am.GetCheckResult());
 			Assert.Equal(45, am.check_n_load_result.download_count);
 			Assert.Equal(46, BundleRequests().Length);
+		}
+
+		[Fact]
+		public void PreDownloadStartedAgainAfterAStopGoesOnToTheLastBundle()
+		{
+			Assert.True(Done(am.StartCoroutine(am.Check_AssetUpdate())));
+			am.Start_PreDonwload_AssetBundles();
+			Assert.True(Done(am.Stop_PreDownload_AssetBundles()));
+			Assert.Single(BundleRequests());
+			am.Start_PreDonwload_AssetBundles();
+			Assert.True(Until(() => BundleRequests().Length == 46));
+			Assert.True(Done(am.Stop_PreDownload_AssetBundles()));
+		}
+
+		[Fact]
+		public void ServerListIsReadFromTheCdnAndEmptyWithoutIt()
+		{
+			Assert.True(Done(am.StartCoroutine(am.Load_ServerListTable())));
+			Assert.Empty(am.GetServerList());
+			File.WriteAllText(Path.Combine(cdn, "server_list.json"), "{\"Asia\":\"127.0.0.1:7000\",\"Europe\":\"127.0.0.1:7001\"}");
+			Assert.True(Done(am.StartCoroutine(am.Load_ServerListTable())));
+			Assert.Equal(new[] { "Asia", "Europe" }, am.GetServerList());
+			Assert.Equal("127.0.0.1:7001", am.GetServerAddr("Europe"));
 		}
 
 		[Fact]

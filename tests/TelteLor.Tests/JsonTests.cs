@@ -42,6 +42,14 @@ namespace TelteLor.Tests
 			Assert.Equal(text, Json.Serialize(d));
 		}
 
+		[Fact]
+		public void AnArrayWhoseFirstObjectFollowsOtherValuesParses()
+		{
+			var list = (System.Collections.Generic.List<object>)Json.Deserialize("[1,\"two\",{\"k\":false}]");
+			Assert.Equal(3, list.Count);
+			Assert.False(Assert.IsType<JsonDic>(list[2]).GetBool("k"));
+		}
+
 		[Theory]
 		[InlineData("{\"a\":1")]
 		[InlineData("[1,2")]

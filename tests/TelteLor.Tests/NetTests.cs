@@ -107,6 +107,14 @@ namespace TelteLor.Tests
 			Assert.False(c.connected);
 		}
 
+		[Fact]
+		public void AFailedConnectShutsDownWithoutThrowing()
+		{
+			Client c = Connect(HttpFolderServer.FreePort());
+			Assert.True(c.closed);
+			Assert.False(c.connected);
+		}
+
 		[Theory]
 		[InlineData(0x7F, 1)]
 		[InlineData(0x80, 2)]

@@ -50,6 +50,16 @@ namespace TelteLor.Tests
 			return c.GetComponent<MeshFilter>().sharedMesh;
 		}
 
+		// The UV rect of uv_pos (0.25,0.5) and uv_size 0.5: u 0.25..0.75, v 0..0.5.
+		static void AssertQuarterRect(Mesh m)
+		{
+			Vector2[] uv = m.uv;
+			Assert.Equal(0.25f, uv.Min(p => p.x));
+			Assert.Equal(0.75f, uv.Max(p => p.x));
+			Assert.Equal(0f, uv.Min(p => p.y));
+			Assert.Equal(0.5f, uv.Max(p => p.y));
+		}
+
 		static MeshRenderer Renderer(Component c)
 		{
 			return c.GetComponent<MeshRenderer>();
@@ -88,12 +98,18 @@ namespace TelteLor.Tests
 			s.SetUV(0.25f, 0.5f);
 			s.MoveRenderQueueOffset(5);
 			Frames();
-			Vector2[] uv = MeshOf(s).uv;
-			Assert.Equal(0.25f, uv.Min(p => p.x));
-			Assert.Equal(0.75f, uv.Max(p => p.x));
-			Assert.Equal(0f, uv.Min(p => p.y));
-			Assert.Equal(0.5f, uv.Max(p => p.y));
+			AssertQuarterRect(MeshOf(s));
 			Assert.Equal(3005, Renderer(s).sharedMaterial.renderQueue);
+		}
+
+		[Fact]
+		public void WhiteSpriteWithUvRectKeepsItsUvsAndWholeTextureSharesTheCachedQuad()
+		{
+			MeshSprite whole = Sprite();
+			MeshSprite part = Sprite(x => { x.uv_pos = new Vector2(0.25f, 0.5f); x.uv_size = new Vector2(0.5f, 0.5f); });
+			Frames();
+			AssertQuarterRect(MeshOf(part));
+			Assert.StartsWith("meshsprite_cached", MeshOf(whole).name);
 		}
 
 		[Fact]
