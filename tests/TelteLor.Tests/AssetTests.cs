@@ -105,18 +105,7 @@ namespace TelteLor.Tests
 		{
 			bool done = false;
 			am.StartCoroutine(After(c, () => done = true));
-			return Until(() => done);
-		}
-
-		static bool Until(Func<bool> done)
-		{
-			Stopwatch sw = Stopwatch.StartNew();
-			while (!done() && sw.Elapsed.TotalSeconds < 20)
-			{
-				EngineLoop.Step(0.05f);
-				Thread.Sleep(1);
-			}
-			return done();
+			return Until(() => done, 20);
 		}
 
 		static IEnumerator After(Coroutine c, Action a)
@@ -234,7 +223,7 @@ namespace TelteLor.Tests
 			Assert.True(Done(am.Stop_PreDownload_AssetBundles()));
 			Assert.Single(BundleRequests());
 			am.Start_PreDonwload_AssetBundles();
-			Assert.True(Until(() => BundleRequests().Length == 46));
+			Assert.True(Until(() => BundleRequests().Length == 46, 20));
 			Assert.True(Done(am.Stop_PreDownload_AssetBundles()));
 		}
 

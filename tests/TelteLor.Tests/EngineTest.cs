@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -44,6 +46,18 @@ namespace TelteLor.Tests
 		{
 			for (int i = 0; i < n; i++)
 				EngineLoop.Step();
+		}
+
+		// Runs frames of 0.05 s until done answers true or the seconds have passed.
+		protected static bool Until(Func<bool> done, double seconds = 10)
+		{
+			Stopwatch sw = Stopwatch.StartNew();
+			while (!done() && sw.Elapsed.TotalSeconds < seconds)
+			{
+				EngineLoop.Step(0.05f);
+				Thread.Sleep(1);
+			}
+			return done();
 		}
 
 		// A finger at a screen point, in the phase given, through the stand-in touch screen.

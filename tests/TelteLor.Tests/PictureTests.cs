@@ -58,17 +58,6 @@ namespace TelteLor.Tests
 			}
 		}
 
-		static bool Until(Func<bool> done)
-		{
-			Stopwatch sw = Stopwatch.StartNew();
-			while (!done() && sw.Elapsed.TotalSeconds < 10)
-			{
-				EngineLoop.Step(0.05f);
-				Thread.Sleep(1);
-			}
-			return done();
-		}
-
 		[Fact]
 		public void AVisiblePictureLoadsAfterTheDelayAndGoesBackToDefaultAfterThreeHiddenSeconds()
 		{
