@@ -366,6 +366,10 @@ namespace TelteLor.UI
                     }
                 }
             }
+            if (alpha_fade_material != null)
+            {
+                DestroyImmediate(alpha_fade_material);
+            }
            
         }
 
@@ -938,7 +942,7 @@ namespace TelteLor.UI
                     }
                     // Grayscale sprites keep grayscale while fading. Every other shader is
                     // replaced by the plain material-color shader.
-                    if (mr.sharedMaterial.shader == Shader.Find("DSCommon/UI/Grayscale"))
+                    if (shader == Shader.Find("DSCommon/UI/Grayscale"))
                     {
                         alpha_fade_material.shader = Shader.Find("DSCommon/UI/Grayscale-MColor");
                     }

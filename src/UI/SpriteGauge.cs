@@ -833,6 +833,8 @@ namespace TelteLor.UI
 				mf.sharedMesh=null;
 				Object.DestroyImmediate(m);
 			}
+			if(alpha_fade_material!=null)
+				Object.DestroyImmediate(alpha_fade_material);
 		}
 		
 		public enum UpdateType

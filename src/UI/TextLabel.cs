@@ -1582,6 +1582,9 @@ namespace TelteLor.UI
 					DestroyImmediate( m );
 				}
             }
+			if( alpha_fade_material != null ){
+				DestroyImmediate( alpha_fade_material );
+			}
         }
 		
 		Material	alpha_fade_material;

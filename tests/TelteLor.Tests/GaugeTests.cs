@@ -110,5 +110,17 @@ namespace TelteLor.Tests
 			t.SetGaugeNow(0.5f);
 			Assert.Equal(0.5f, t.gauges[0].cur_gauge, 4);
 		}
+
+		[Fact]
+		public void DestroyedGaugeFreesItsFadeMaterial()
+		{
+			SpriteGauge g = Gauge();
+			Frames();
+			g.StartAlphaFading(new Color(1f, 1f, 1f, 0.5f));
+			Material fade = g.GetComponent<MeshRenderer>().sharedMaterial;
+			Object.Destroy(g.gameObject);
+			Frames();
+			Assert.True(fade == null);
+		}
 	}
 }

@@ -167,5 +167,20 @@ namespace TelteLor.Tests
 			Assert.Contains(logs, m => m.Contains("cannot load texture icons/sprite_test_missing"));
 			Assert.False(MeshSprite._loading_texture);
 		}
+
+		[Fact]
+		public void FadingGrayscaleSpriteStaysGrayscaleAndFreesItsFadeMaterial()
+		{
+			MeshSprite s = Sprite(x => x.shader = Shader.Find("DSCommon/UI/Grayscale"));
+			Frames();
+			s.StartAlphaFading(new Color(1f, 1f, 1f, 0.5f));
+			s.Invalidate();
+			Frames();
+			Material fade = Renderer(s).sharedMaterial;
+			Assert.Equal("DSCommon/UI/Grayscale-MColor", fade.shader.name);
+			Object.Destroy(s.gameObject);
+			Frames();
+			Assert.True(fade == null);
+		}
 	}
 }

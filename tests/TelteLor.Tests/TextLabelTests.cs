@@ -212,5 +212,17 @@ namespace TelteLor.Tests
 			Frames();
 			Assert.Equal(1299, n.GetCurValue());
 		}
+
+		[Fact]
+		public void DestroyedLabelFreesItsFadeMaterial()
+		{
+			TextLabel l = Label("Hi");
+			Frames();
+			l.StartAlphaFading(new Color(1f, 1f, 1f, 0.5f));
+			Material fade = l.GetComponent<MeshRenderer>().sharedMaterial;
+			Object.Destroy(l.gameObject);
+			Frames();
+			Assert.True(fade == null);
+		}
 	}
 }
