@@ -161,8 +161,9 @@ namespace TelteLor.UI
                     if (anchor == null)
                     {
                         anchor = items[0].target_label.gameObject.AddComponent<TextLabel_Anchor>();
-                        anchor.target = null;
                     }
+                    // A pooled label that was a later item still has a target, which is cleared here.
+                    anchor.target = null;
 
                     TelteLor.Scene.ChildAttachData.AttachToParent(drop_board_pivot.transform, items[0].target_label.gameObject);
                     for (int i = 1; i < items.Length; ++i)
@@ -171,13 +172,13 @@ namespace TelteLor.UI
                         if (anchor == null)
                         {
                             anchor = items[i].target_label.gameObject.AddComponent<TextLabel_Anchor>();
-                            anchor.align_h = TextLabel_Anchor.HAlign.Left;
-                            anchor.offset_h = 0;
-                            anchor.align_v = TextLabel_Anchor.VAlign.Bottom;
-                            // Items are spaced by mergin_y. This is set only when the anchor is
-                            // created, because pooled labels may already have one.
-                            anchor.offset_v = -mergin_y;
                         }
+                        anchor.align_h = TextLabel_Anchor.HAlign.Left;
+                        anchor.offset_h = 0;
+                        anchor.align_v = TextLabel_Anchor.VAlign.Bottom;
+                        // Items are spaced by mergin_y. This is set on every pass, because a pooled
+                        // label may have been the first item.
+                        anchor.offset_v = -mergin_y;
 
                         anchor.target = items[i - 1].target_label;
                     }

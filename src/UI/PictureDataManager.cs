@@ -137,6 +137,7 @@ namespace TelteLor.UI
 			if (t.LoadImage(content) == false)
 			{
 				Debug.LogError("can't load texture from file:" + filePath);
+				Destroy(t);
 				return null;
 			}
 
@@ -151,6 +152,7 @@ namespace TelteLor.UI
 			Texture2D tex = new Texture2D(t.width, t.height, t.format, false);
 			tex.SetPixels32(t.GetPixels32(0));
 			tex.Apply();
+			Destroy(t);
 
 			return tex;
 		}

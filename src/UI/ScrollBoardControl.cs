@@ -156,8 +156,7 @@ namespace TelteLor.UI
 				o.y = altitude;
 				i.transform.localPosition = o;
 
-				// This is the same scroll-to-item rule as in RearrangeNow, but the target is not
-				// clamped here.
+				// This is the same scroll-to-item rule as in RearrangeNow.
 				if (force_scroll_to_item == i)	// 如果要聚焦這啥item，那就卷軸移動
 				{
                     if (force_scroll_to_top)
@@ -194,6 +193,8 @@ namespace TelteLor.UI
 			}
 			else
 				scroll_end = scroll_start;
+
+			smooth_scroll_target = Mathf.Clamp(smooth_scroll_target, scroll_start, scroll_end);
 
 			scroll_enable = Mathf.Abs(-altitude_target) > scroll_page_size;
 			scroll_length = scroll_end - scroll_start;
@@ -327,10 +328,11 @@ namespace TelteLor.UI
             }
 
 			// The position is set first and then glides toward a clamped target, so a shrinking
-			// list does not stay past its end.
+			// list does not stay past its end; a scroll-to-bottom target from RearrangeNow is kept.
 			RearrangeNow();
 			smooth_scroll = true;
-			smooth_scroll_target = Mathf.Clamp(remain_temp_scroll_pos_y, scroll_start, scroll_end);
+			if (!force_scroll_to_bottom)
+				smooth_scroll_target = Mathf.Clamp(remain_temp_scroll_pos_y, scroll_start, scroll_end);
 			Clipper.Setup_R(scroll_root.gameObject, clipper);
 		}
 

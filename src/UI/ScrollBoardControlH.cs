@@ -130,6 +130,8 @@ namespace TelteLor.UI
 			
 			int items_count=0;	//應該是放在排的最左上方!!
 			Vector3 anchor_pnt = Vector3.zero; //應該是放在排的最左上方!!
+			float top_y = 0f;
+			float last_width = 0f;
 			// reorder item O.o!
 			foreach (ScrollBoardItemH i in items)
 			{
@@ -143,12 +145,13 @@ namespace TelteLor.UI
 				if(items_count == 0)
 				{
 					anchor_pnt = i.transform.localPosition;	//不變!!
+					top_y = anchor_pnt.y;
 				}
 				anchor_pnt.x = alt;	//左右位置
-				// Each new column restarts y from the current item's own y.
+				// Each new column restarts y from the top row's y.
 				if(items_count != 0 && (items_count%item_row == 0))
 				{
-					anchor_pnt.y = i.transform.localPosition.y;	//y軸位置
+					anchor_pnt.y = top_y;	//y軸位置
 				}
 				i.transform.localPosition = anchor_pnt;
 				
@@ -160,9 +163,15 @@ namespace TelteLor.UI
 				{
 					alt+=i.width;
 				}
+				last_width = i.width;
 				
 				items_count++;	//順序數目
 			}//end each.
+			// A last column that is only partly filled takes its width too.
+			if(items_count%item_row != 0)
+			{
+				alt+=last_width;
+			}
 			
 			// Positive values of scroll_enable_pivot_value override the page comparison. A value
 			// of -1 always enables scrolling.

@@ -200,7 +200,7 @@ public class SpreadControl : MonoBehaviour
 
 		if ( !spread ) {
 			// strange code.. ㅡㅡ;;
-			smooth_scroll_target_y = scroll_start - item_pos - item_pos / itemsV.Length + scroll_start_interval_y;
+			smooth_scroll_target_y = scroll_start - item_pos - ( itemsV.Length > 0 ? item_pos / itemsV.Length : 0 ) + scroll_start_interval_y;
 
 			smooth_scroll = true;
 			smooth_scroll_speed = scroll_page_size * 2;

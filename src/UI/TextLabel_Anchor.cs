@@ -42,7 +42,7 @@ public class TextLabel_Anchor : MonoBehaviour
 	void LateUpdate()
 	{
 		if ( target == null ) return;
-		if ( target_tr == null ) target_tr = target.transform;
+		target_tr = target.transform;
 		if ( tr == null ) tr = transform;
 
 		Vector3 vec = Vector3.zero;

@@ -133,6 +133,19 @@ namespace TelteLor.Tests
 		}
 
 		[Fact]
+		public void ItemsSetAgainFromThePoolStackLikeTheFirstOnes()
+		{
+			combo.SetItems(new[] { Item(10, "one"), Item(20, "two"), Item(30, "three") });
+			Frames();
+			Tap(combo.btn_drop.transform.position);
+			Vector3[] first = System.Array.ConvertAll(Labels(), l => l.transform.position);
+			Tap(new Vector3(0f, -4f, 0f));
+			combo.SetItems(new[] { Item(40, "four"), Item(50, "five"), Item(60, "six") });
+			Tap(combo.btn_drop.transform.position);
+			Assert.Equal(first, System.Array.ConvertAll(Labels(), l => l.transform.position));
+		}
+
+		[Fact]
 		public void LanguageChangeRelabelsItemsAndTheSelection()
 		{
 			MultiLangTable.instance.cur_language = MultiLangType.Korean;

@@ -7,6 +7,7 @@ namespace TelteLor.Tests
 	public class ScrollBoard : ScrollBoardControl
 	{
 		public void Add(ScrollBoardItem row) { PostAddRow(row); }
+		public void KeepAtBottom() { force_scroll_to_bottom = true; }
 	}
 
 	public class ScrollRow : ScrollBoardItem
@@ -119,6 +120,18 @@ namespace TelteLor.Tests
 			Assert.Equal(0, rows[6].selected);
 			Assert.Equal(1, rows[8].selected);
 			Assert.Same(rows[8], board.GetSelectedItem());
+		}
+
+		[Fact]
+		public void ARowAddedWhileKeptAtTheBottomIsScrolledIntoView()
+		{
+			ScrollBoardControl board;
+			Board(10, out board);
+			ScrollBoard b = (ScrollBoard)board;
+			b.KeepAtBottom();
+			b.Add(Make<ScrollRow>("row10", r => r.owner = b, b.scroll_root));
+			Frames(120);
+			Assert.Equal(11f - 4.75f, board.scroll_root.localPosition.y, 2);
 		}
 
 		[Fact]
@@ -254,6 +267,22 @@ namespace TelteLor.Tests
 			Assert.Equal(-6f, board.scroll_root.localPosition.x, 2);
 			Tap(items[9].transform.position + new Vector3(1f, -0.5f, 0f));
 			Assert.Equal(1, items[9].selected);
+		}
+
+		[Fact]
+		public void AfterHidingAnItemColumnsStartAtTheTopAndAPartLastColumnCanBeScrolledTo()
+		{
+			ScrollBoardControlH board;
+			ScrollRowH[] items = BoardH(8, out board);
+			board.HideItem(items[1].transform);
+			board.MarkRearrange();
+			Frames();
+			Assert.Equal(new Vector3(0f, -1f, 0f), items[2].transform.localPosition);
+			Assert.Equal(new Vector3(2f, 0f, 0f), items[3].transform.localPosition);
+			Assert.Equal(new Vector3(6f, 0f, 0f), items[7].transform.localPosition);
+			Drag(new Vector3(5f, -0.5f, 0f), new Vector3(-1f, 0f, 0f), new Vector3(-1f, 0f, 0f));
+			Frames(120);
+			Assert.Equal(-2f, board.scroll_root.localPosition.x, 2);
 		}
 
 		[Fact]

@@ -25,7 +25,7 @@ namespace TelteLor.Tests
 		}
 
 		// Two items 2 wide across, two items 1 high down, under a vertical clip 3 high.
-		void Build(bool first_h_active = true)
+		void Build(bool first_h_active = true, bool no_v = false)
 		{
 			spread = Make<SpreadControl>("spread", s =>
 			{
@@ -42,7 +42,7 @@ namespace TelteLor.Tests
 				}
 				h[0].gameObject.SetActive(first_h_active);
 				s.itemsH = h;
-				s.itemsV = v;
+				s.itemsV = no_v ? new SpreadCtrlItemV[0] : v;
 			});
 			Frames();
 		}
@@ -63,6 +63,13 @@ namespace TelteLor.Tests
 			spread.MarkRearrange();
 			Frames(120);
 			Assert.Equal(-4f, spread.scroll_root_V.localPosition.y, 3);
+		}
+
+		[Fact]
+		public void AnEmptyVerticalListPutsItsRootAtTheStart()
+		{
+			Build(true, true);
+			Assert.Equal(3f, spread.scroll_root_V.localPosition.y, 3);
 		}
 
 		[Fact]
