@@ -97,6 +97,7 @@ namespace TelteLor.Scene
 			
                     Debug.Log( "V.Loading fullbuild AB" );                
                     full_build_ver_json = Json.Deserialize( www.text ) as JsonDic;
+                    www.Dispose();
                     if( full_build_ver_json != null )
                         break;
                     Debug.Log( "retry ab_ver AB" );

@@ -154,7 +154,8 @@ namespace TelteLor.Scene
 			}
 
 			if (false == success) {
-				downloading = false;
+				if (socket != null)
+					socket.Close();
 				return false;
 			}
 
@@ -175,7 +176,11 @@ namespace TelteLor.Scene
 						currentReadedLength += getReadLength;
 						saveFileStream.Write(buffer, 0, getReadLength);
 						sha512.HashCore (buffer, 0, getReadLength);
-						download_result.percent = (currentReadedLength*100)/fileLengthByHttpResponeHeader;
+						download_result.percent = (int)((currentReadedLength*100L)/fileLengthByHttpResponeHeader);
+					}
+					else if (socket.Poll(0, System.Net.Sockets.SelectMode.SelectRead) && socket.Available == 0) {
+						// readable with nothing to read : the server closed the connection early
+						throw new System.IO.EndOfStreamException();
 					}
 					else {
 						wait_data = true;
@@ -227,7 +232,6 @@ namespace TelteLor.Scene
 			Debug.Log ("download result : " + success + " : " + url + "->" + target_path);
 
 			if (false == success) {
-				downloading = false;
 				return false;
 			}
 
@@ -440,7 +444,7 @@ namespace TelteLor.Scene
 			{
 				int bytesRead = source.Read(buffer, 0, buffer.Length);
 				total += bytesRead;
-				download_result.percent = (100 * total) / size;
+				download_result.percent = (int)((100L * total) / size);
 				if(bytesRead > 0)
 				{
 					destination.Write(buffer, 0, bytesRead);

@@ -45,12 +45,14 @@ namespace TelteLor.Scene
 			int r = AndroidJNI.AttachCurrentThread();
 			AndroidJavaClass plugin = new AndroidJavaClass(plugin_name);
 			AndroidJavaObject object_instance = plugin.CallStatic<AndroidJavaObject>("GetPluginInstance");
+			plugin.Dispose();
 			return object_instance;
 		}
 		
 		public void get_free_space(string path)
 		{
-			GetPlugin().Call("get_free_space",path);
+			using (AndroidJavaObject plugin = GetPlugin())
+				plugin.Call("get_free_space",path);
 		}
 		
 		bool get_free_space_process = false;
@@ -260,7 +262,7 @@ namespace TelteLor.Scene
 	    {
 			string json_url = MakeURL("server_list.json");
 			
-			var www = new WWW(json_url);
+			using (var www = new WWW(json_url))
 	       	{
 				yield return www;
 				
@@ -283,7 +285,7 @@ namespace TelteLor.Scene
 			
 			string json_url = MakeURL("ab_ver.json");
 			
-			var www = new WWW(json_url);
+			using (var www = new WWW(json_url))
 	       	{
 				yield return www;
 				
@@ -333,7 +335,7 @@ namespace TelteLor.Scene
 			
 			string json_url = MakeURL("checksum.json");
 			
-			var www = new WWW(json_url);
+			using (var www = new WWW(json_url))
 	       	{
 				yield return www;
 				
@@ -918,7 +920,7 @@ namespace TelteLor.Scene
 				if (!is_dynamic[(int)type])
 				{
 					AssetBundle_LoadFromFile_Result r = new AssetBundle_LoadFromFile_Result();
-					yield return AssetBundleCache.instance.LoadFromFile(type, hash_index, true, r);
+					yield return StartCoroutine(AssetBundleCache.instance.LoadFromFile(type, hash_index, true, r));
 					if (r.result && r.asset_bundle != null)
 					{
 						dic_asset_bundle.Add(hash_index, r.asset_bundle);
@@ -975,7 +977,7 @@ namespace TelteLor.Scene
 					if (!is_dynamic[(int)type])
 					{
 						AssetBundle_LoadFromFile_Result r = new AssetBundle_LoadFromFile_Result();
-                        yield return AssetBundleCache.instance.LoadFromFile(type, i, false, r);
+                        yield return StartCoroutine(AssetBundleCache.instance.LoadFromFile(type, i, false, r));
 						if (r.result)
 						{
 							if (r.asset_bundle != null)
@@ -1000,6 +1002,7 @@ namespace TelteLor.Scene
 			start_download = true;
 			download_complete_count = 0;
 			uncompress_complete_count = 0;
+			download_sub_count = need_download_list.Count;
 			int asset_begin_count = cur_down_asset_index;
 			download_result.cur_index = cur_down_asset_index;
 			download_result.total_count = total_asset_count;

@@ -97,7 +97,7 @@ namespace TelteLor.Scene
 			if (do_not_detach == false)
 			{
 				// 배율이 음수 인지 검사한다. 만약 배율이 음수가 있다면, 내 parent에 Following을 해서 회전값 계산.
-				if (tr.lossyScale.x < 0 || tr.lossyScale.y < 0 || tr.lossyScale.z < 0)
+				if (tr.parent != null && (tr.lossyScale.x < 0 || tr.lossyScale.y < 0 || tr.lossyScale.z < 0))
 				{
 					// After this runs the billboard sits under an unflipped parent, so the check
 					// fails on later frames and the follower is built only once.

@@ -121,7 +121,7 @@ namespace TelteLor.Scene
 					check_prepare_follower = false;
 
 					// 배율이 음수 인지 검사한다. 만약 배율이 음수가 있다면, 내 parent에 Following을 해서 회전값 계산.
-					if (tr.lossyScale.x < 0 || tr.lossyScale.y < 0 || tr.lossyScale.z < 0)
+					if (tr.parent != null && (tr.lossyScale.x < 0 || tr.lossyScale.y < 0 || tr.lossyScale.z < 0))
 					{
 						PrepareFollower();
 					}
@@ -139,8 +139,13 @@ namespace TelteLor.Scene
 
 				Vector3	look	=	-Camera.main.transform.forward;
 						// Dropping y keeps the billboard upright; if the camera looks straight
-						// down, the vector becomes zero.
+						// down, the vector becomes zero, so the camera's down vector is used.
 						look.y	=	0.0f;
+						if (look == Vector3.zero)
+						{
+							look	=	Camera.main.transform.rotation * -Vector3.up;
+							look.y	=	0.0f;
+						}
 						look.Normalize();
 
 				tr.rotation		=	Quaternion.LookRotation(look);
@@ -178,6 +183,11 @@ namespace TelteLor.Scene
 				last_rotation = cam_tr.rotation;
 				Vector3 old_look = last_rotation * f_unit;
 				old_look.y = 0f;
+				if (old_look == Vector3.zero)
+				{
+					old_look = last_rotation * -Vector3.up;
+					old_look.y = 0f;
+				}
 				
 				cur_rotation = Quaternion.LookRotation(old_look);
 			}

@@ -115,9 +115,9 @@ namespace TelteLor.Scene
 				tar_render_q	=	((int)render_queue + render_queue_offset);
 			
 
-				Material	mat	=	MatManager.Find_n_Create(	tar_shader, tar_texture, tar_render_q);
-				// The tint colour is copied across because the new material is matched only by
-				// shader, texture and queue.
+				Material	mat	=	MatManager.MakeNewMaterial(	tar_shader, tar_texture, tar_render_q);
+				// A material of its own, not the cached one shared by shader, texture and queue, so
+				// the tint colour copied across stays with this renderer.
 				mat.SetColor("_TintColor", material.GetColor("_TintColor") );
 				e_r.sharedMaterial	=	mat;
 			}

@@ -20,8 +20,13 @@ namespace UnityEngine
 	}
 
 	// No Java here: a stand-in of a Java object subclasses this and answers calls in Invoke.
-	public class AndroidJavaObject
+	public class AndroidJavaObject : IDisposable
 	{
+		// No Java reference to release here.
+		public void Dispose()
+		{
+		}
+
 		public virtual object Invoke(string methodName, object[] args)
 		{
 			throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);

@@ -5,6 +5,8 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -225,6 +227,39 @@ namespace TelteLor.Tests
 			am.Start_PreDonwload_AssetBundles();
 			Assert.True(Until(() => BundleRequests().Length == 46, 20));
 			Assert.True(Done(am.Stop_PreDownload_AssetBundles()));
+		}
+
+		[Fact]
+		public void ANewVersionOfADividedTypeWithOneBundleLoadedDownloadsTheOtherNine()
+		{
+			Assert.True(CheckAndLoad());
+			Assert.True(Done(AssetManager.Load("goblin_boss", typeof(GameObject), AssetType.monster, new AssetLoadResult())));
+			File.WriteAllText(Path.Combine(cdn, "ab_ver.json"), Json.Serialize(Table(t => t == "monster" ? 4.0 : 3.0)));
+			Assert.True(CheckAndLoad());
+			Assert.True(am.GetCheckResult());
+			Assert.Equal(9, am.check_n_load_result.download_count);
+		}
+
+		[Fact]
+		public void ADownloadTheServerCutsShortFailsInsteadOfWaitingForever()
+		{
+			TcpListener cut = new TcpListener(IPAddress.Loopback, 0);
+			cut.Start();
+			Socket sent = null;
+			new Thread(() =>
+			{
+				Socket s = cut.AcceptSocket();
+				s.Receive(new byte[4096]);
+				s.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1000\r\n\r\n0123456789"));
+				s.Shutdown(SocketShutdown.Send);
+				sent = s;
+			}) { IsBackground = true }.Start();
+			DownloadFileResult dr = new DownloadFileResult();
+			string url = "http://127.0.0.1:" + ((IPEndPoint)cut.LocalEndpoint).Port + "/effect_android.dlu_0";
+			Assert.True(Done(am.StartCoroutine(new AssetBundleDownloader().DoJob_PreDownload(url, "x", Path.Combine(root, "cut"), 1, dr, 1))));
+			Assert.False(dr.result);
+			sent.Close();
+			cut.Stop();
 		}
 
 		[Fact]

@@ -61,6 +61,20 @@ namespace TelteLor.Tests
 			Assert.True(new Vector3(5f, 0f, 0f) == b.transform.position);
 		}
 
+		[Theory]
+		[InlineData(typeof(BillboardRotation))]
+		[InlineData(typeof(BillboardRotation_YLock))]
+		public void WithoutAParentANegativeScaleStillFacesTheCamera(Type type)
+		{
+			GameObject b = new GameObject("billboard");
+			b.transform.localScale = new Vector3(-1f, 1f, 1f);
+			b.AddComponent(type);
+			cam.transform.rotation = Quaternion.Euler(0f, 30f, 0f);
+			Frames(2);
+			Assert.Null(b.transform.parent);
+			Assert.True(-cam.transform.forward == b.transform.forward);
+		}
+
 		[Fact]
 		public void FollowerMirrorsTheTargetsActiveStateAndGoesWithIt()
 		{

@@ -147,10 +147,15 @@ namespace TelteLor.Tests
 			MeshRenderer cr = child.AddComponent<MeshRenderer>();
 			cr.sharedMaterial = new Material(Shader.Find("Tinted"));
 			cr.sharedMaterial.SetColor("_TintColor", Color.red);
+			MeshRenderer blue = new GameObject("blue").AddComponent<MeshRenderer>();
+			blue.transform.SetParent(mod.transform);
+			blue.sharedMaterial = new Material(Shader.Find("Tinted"));
+			blue.sharedMaterial.SetColor("_TintColor", Color.blue);
 			MaterialModifier.RecreateMaterial_RenderQueue(mod.transform, QueueTag.Overlay, 1);
 			Assert.Equal(4001, mod.GetComponent<Renderer>().sharedMaterial.renderQueue);
 			Assert.Equal(4001, cr.sharedMaterial.renderQueue);
 			Assert.Equal(Color.red, cr.sharedMaterial.GetColor("_TintColor"));
+			Assert.Equal(Color.blue, blue.sharedMaterial.GetColor("_TintColor"));
 		}
 
 		[Fact]

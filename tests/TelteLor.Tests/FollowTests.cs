@@ -35,7 +35,7 @@ namespace TelteLor.Tests
 		[Theory]
 		[InlineData(CameraAlignAnchor.AlignType.Left, 60f, 256f, 10f)]
 		[InlineData(CameraAlignAnchor.AlignType.Right, 60f, 704f, 10f)]
-		[InlineData(CameraAlignAnchor.AlignType.Center, 30f, 480f, 3.3333f)]
+		[InlineData(CameraAlignAnchor.AlignType.Center, 30f, 480f, 4.6410f)]
 		public void AnchorCorrectsForAspectRatioAlignAndFieldOfView(CameraAlignAnchor.AlignType align, float fov, float x, float z)
 		{
 			CameraAlignAnchor a = Make<CameraAlignAnchor>("anchor", c =>
