@@ -49,16 +49,16 @@ public class FrameBoard_ResizeByMultipleTextLabel : MonoBehaviour {
 		/// </summary>
 		public void RefreshBBox( float end_max_x, float margin_x, float margin_y ) {
 			_bboxEnd.x = end_max_x;
-			if (item_col == null) {
+			if (item_col == null || target_label == null) {
 				return;
 			}
 			// Bounds is a struct returned by value, so this changes only a copy; the collider is
 			// set through center and size below.
 			item_col.bounds.SetMinMax( _bboxBegin, _bboxEnd );
 			BoxCollider box = item_col as BoxCollider;
-			// Twice the box extent. With Left alignment the center sits at +half of that, e.g.
-			// width 3 gives size.x 6 and center x 3.
-			Vector3 size = (_bboxEnd-_bboxBegin) * 2;
+			// The box extent. With Left alignment the center sits at +half of that, e.g.
+			// width 3 gives size.x 3 and center x 1.5.
+			Vector3 size = _bboxEnd-_bboxBegin;
 			float x = 0f;
 			float y = 0f;
 			switch (target_label.halign) {
@@ -153,7 +153,7 @@ public class FrameBoard_ResizeByMultipleTextLabel : MonoBehaviour {
 				
 				for (int i = 1; i < target_labels.Length ; i++) {
 					TargetLabelInfo t = target_labels[i];
-					if (t == null)
+					if (t == null || t.target_label == null)
 						continue;
 					
 					t.BBoxBegin = t.target_label.GetTotalBegin_World();

@@ -22,6 +22,7 @@ namespace TelteLor
 			byte[]		gauge_type;
 			Vector3[]	scale_value = new Vector3[3];
 			float[]		gauges_ratio = new float[3];
+			float		full_w_scale_value = 0.0f;
 			
 			void	Start()
 			{
@@ -118,9 +119,10 @@ namespace TelteLor
 				this.gauges_ratio[2] = value3 > 0 ? (float)value3 / (float)this.total_value : 0.0f;
 				
 				
-				// The summed widths are split by the shares, so calling Setup again reuses the
-				// already scaled widths rather than the original ones.
-				float	full_w_scale_value = this.gauges[0].transform.localScale.x + this.gauges[1].transform.localScale.x + this.gauges[2].transform.localScale.x;
+				// The summed widths are split by the shares. The sum is kept from the first Setup
+				// that has widths, so a Setup with all values zero does not lose it.
+				if ( this.full_w_scale_value <= 0.0f )
+					this.full_w_scale_value = this.gauges[0].transform.localScale.x + this.gauges[1].transform.localScale.x + this.gauges[2].transform.localScale.x;
 				
 				this.scale_value[0].Set( full_w_scale_value * this.gauges_ratio[0], this.gauges[0].transform.localScale.y, this.gauges[0].transform.localScale.z );
 				this.scale_value[1].Set( full_w_scale_value * this.gauges_ratio[1], this.gauges[1].transform.localScale.y, this.gauges[1].transform.localScale.z );

@@ -71,6 +71,25 @@ namespace TelteLor.Tests
 			Assert.True(a.size.x >= 4f);
 		}
 
+		[Fact]
+		public void IncludeAreaCollidersFitTheirLineAndAnEntryWithoutLabelIsSkipped()
+		{
+			FrameBoard_ResizeByMultipleTextLabel r = Make<FrameBoard_ResizeByMultipleTextLabel>("board", x => x.calc_include_area = true);
+			TextLabel[] labels = { Label("Hello", r.transform), Label("Hi there", r.transform, -1f) };
+			r.target_labels = labels.Select(l => new FrameBoard_ResizeByMultipleTextLabel.TargetLabelInfo { target_label = l, item_col = l.gameObject.AddComponent<BoxCollider>() })
+				.Append(new FrameBoard_ResizeByMultipleTextLabel.TargetLabelInfo { item_col = new GameObject("spare").AddComponent<BoxCollider>() }).ToArray();
+			Frames(2);
+			FrameBoard fb = r.GetComponent<FrameBoard>();
+			Assert.Equal(4.2f, fb.size.x, 4);
+			Assert.Equal(2.2f, fb.size.y, 4);
+			// Each line's box is its 4 x 1 area plus the margin, centred on the left-aligned line.
+			BoxCollider a = (BoxCollider)r.target_labels[0].item_col;
+			Assert.Equal(4.1f, a.size.x, 4);
+			Assert.Equal(1.1f, a.size.y, 4);
+			Assert.Equal(2f, a.center.x, 4);
+			Assert.Equal(-0.55f, a.bounds.min.y, 4);
+		}
+
 		[Theory]
 		[InlineData(FrameBoard_Anchor.HAlign.Left, FrameBoard_Anchor.VAlign.Bottom, -0.9f, 1.2f)]
 		[InlineData(FrameBoard_Anchor.HAlign.Right, FrameBoard_Anchor.VAlign.Top, 2.9f, 2.8f)]

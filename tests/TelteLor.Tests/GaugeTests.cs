@@ -112,6 +112,17 @@ namespace TelteLor.Tests
 		}
 
 		[Fact]
+		public void ThreeColorGaugeShowsAgainAfterASetupWithAllValuesZero()
+		{
+			ThreeColorGauge t = Three();
+			t.Setup(new byte[] { 1, 2, 3 }, 0, 0, 0);
+			Assert.Equal(0f, t.gauges[0].transform.localScale.x);
+			t.Setup(new byte[] { 1, 2, 3 }, 50, 30, 20);
+			Assert.Equal(1.5f, t.gauges[0].transform.localScale.x, 4);
+			Assert.Equal(4.8f, t.gauges[2].transform.localPosition.x, 4);
+		}
+
+		[Fact]
 		public void DestroyedGaugeFreesItsFadeMaterial()
 		{
 			SpriteGauge g = Gauge();
