@@ -109,8 +109,8 @@ namespace TelteLor.MiniJSON {
       /// <summary>
       /// Works like ParseObject, but stores each key's string under the checksum of its raw
       /// characters. Later objects in the same array can then reuse those strings. The map is
-      /// handed out even when the object fails. Dictionary.Add throws if a checksum is already
-      /// present.
+      /// handed out even when the object fails. A repeated key overwrites its entry, as in
+      /// ParseObject.
       /// </summary>
       public virtual JsonDic ParseFastDic_First(out Dictionary<int,string> key_map) {
         var obj = new JsonDic();
@@ -136,7 +136,7 @@ namespace TelteLor.MiniJSON {
           }
           if(NextToken != TOKEN.COLON) return null;
           var ch3 = json.Read();
-          key_map.Add(crc,key);
+          key_map[crc]=key;
           obj[key] = ParseValue();
         }
       }
@@ -169,6 +169,7 @@ namespace TelteLor.MiniJSON {
           if(!key_map.TryGetValue(crc,out key)){
             json.Position=chrTextPos;
             key=ParseString();
+            if(key == null) return null;
           }
 
           if(NextToken != TOKEN.COLON) return null;
@@ -192,6 +193,7 @@ namespace TelteLor.MiniJSON {
             switch(nextToken)
             {
             case TOKEN.NONE:
+            case TOKEN.COLON:
                 return null;
             case TOKEN.COMMA:
                 continue;
@@ -342,7 +344,9 @@ namespace TelteLor.MiniJSON {
               for(int i = 0; i < 4; i++){
                 hex.Append((char)json.Read());
               }
-              s.Append((char)Convert.ToInt32(hex.ToString(), 16));
+              int code;
+              if(!int.TryParse(hex.ToString(), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out code)) return null;
+              s.Append((char)code);
               break;
             }
             break;

@@ -55,6 +55,7 @@ namespace TelteLor.Tests
 		[InlineData("[1,2")]
 		[InlineData("{\"a\" 1}")]
 		[InlineData("nope")]
+		[InlineData("[1:2]")]
 		public void BrokenTextGivesNull(string text)
 		{
 			Assert.Null(Json.Deserialize(text));
