@@ -50,8 +50,8 @@ namespace TelteLor{
       if(head==tail){
         head=tail=null;
       }else{
-        head.prev=null;
         head=head.next;
+        head.prev=null;
       }
       --count;
       return obj;

@@ -246,18 +246,22 @@ namespace TelteLor.Net
                 return;
             }
 
-            this.pending_list.Add(packet);
-
-            if (this.sending == true)
+            lock (pending_list)
             {
-                return;
-            }
+                this.pending_list.Add(packet);
 
-            StartWrite();
+                if (this.sending == true)
+                {
+                    return;
+                }
+
+                StartWrite();
+            }
         }
 
         /// <summary>
-        /// Concatenates all queued packets into a single send.
+        /// Concatenates all queued packets into a single send. sending stays set until
+        /// WriteComplete finds the queue empty.
         /// </summary>
         public void StartWrite()
         {
@@ -266,11 +270,14 @@ namespace TelteLor.Net
             {
                 List<byte> all = new List<byte>();
 
-                foreach (NetWritePacket packet in pending_list)
+                lock (pending_list)
                 {
-                    packet.AppendPacketData(ref all);
+                    foreach (NetWritePacket packet in pending_list)
+                    {
+                        packet.AppendPacketData(ref all);
+                    }
+                    pending_list.Clear();
                 }
-                pending_list.Clear();
 
                 byte[] buffer = all.ToArray();
 
@@ -279,23 +286,30 @@ namespace TelteLor.Net
             catch (System.Exception e)
             {
                 Debug.LogError("StartWrite Exception : " + e.Message);
+                this.sending = false;
                 Shutdown();
             }
-            // Reset immediately after BeginSend, so sending is cleared before the send completes.
-            this.sending = false;
         }
 
         public void WriteComplete(IAsyncResult ar)
         {
             if (this.socket == null)
             {
+                this.sending = false;
                 return;
             }
 
             int send = socket.EndSend(ar);
-            if(pending_list.Count > 0)
+            lock (pending_list)
             {
-                StartWrite();
+                if(pending_list.Count > 0)
+                {
+                    StartWrite();
+                }
+                else
+                {
+                    this.sending = false;
+                }
             }
         }
     }

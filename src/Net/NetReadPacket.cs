@@ -37,7 +37,7 @@ namespace TelteLor.Net
             }
 
             offset += packet_size;
-            packet_size = Util.ReadCompactU16(ref buffer, offset, s, ref id);
+            packet_size = Util.ReadCompactU16(ref buffer, offset, s - offset, ref id);
             if (packet_size == 0)
             {
                 Debug.LogError("read packet id fail!!");

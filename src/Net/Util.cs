@@ -75,15 +75,20 @@ namespace TelteLor.Net
         /// </summary>
         public static Socket Connect(IPAddress ip_address, int port)
         {
+            Socket s = null;
             try
             {
                 IPEndPoint end_point = new IPEndPoint(ip_address, port);
-                Socket s = new Socket(end_point.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                s = new Socket(end_point.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 s.Connect(end_point);
                 return s;
             }
             catch(Exception)
             {
+                if (s != null)
+                {
+                    s.Close();
+                }
                 return null;
             }
         }
@@ -95,9 +100,9 @@ namespace TelteLor.Net
             switch (hostname_type)
             {
                 case UriHostNameType.IPv6:
-                    // First tries the address inside the 64:ff9b::/96 NAT64 prefix, then falls
-                    // back to the plain address.
-                    ip_address = GetIPAddress("64:ff9b::" + host);
+                    // First tries the address inside the 64:ff9b::/96 NAT64 prefix, if the prefixed
+                    // text is an address, then falls back to the plain address.
+                    IPAddress.TryParse("64:ff9b::" + host, out ip_address);
                     socket = Connect(ip_address, port);
                     if (socket == null)
                     {

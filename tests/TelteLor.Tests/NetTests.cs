@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using TelteLor.Net;
 using NetUtil = TelteLor.Net.Util;
@@ -25,6 +27,12 @@ namespace TelteLor.Tests
 			protected override void ShutdownFinished()
 			{
 				closed = true;
+			}
+
+			// A small send buffer makes sends complete later, on a pool thread.
+			public void SlowSends()
+			{
+				socket.SendBufferSize = 2048;
 			}
 
 			public string Next()
@@ -95,6 +103,22 @@ namespace TelteLor.Tests
 		}
 
 		[Fact]
+		public void PacketsWrittenWhileSendsAreInFlightAllArriveInOrder()
+		{
+			Client c = Connect(echo.Port);
+			c.SlowSends();
+			string text = new string('q', 1000);
+			int n = 0;
+			// Writes go on while earlier sends complete and their echoes come back.
+			while (c.got.Count < 300 && n < 10000)
+				c.WritePacket(Packet(1, n++, text));
+			for (int i = 0; i < n; i++)
+				Assert.Equal("1:" + i + ":" + text, c.Next());
+			Assert.True(c.connected);
+			c.Shutdown();
+		}
+
+		[Fact]
 		public void APeerGoneShutsTheSocketDown()
 		{
 			Client c = Connect(echo.Port);
@@ -113,6 +137,17 @@ namespace TelteLor.Tests
 			Client c = Connect(HttpFolderServer.FreePort());
 			Assert.True(c.closed);
 			Assert.False(c.connected);
+		}
+
+		[Fact]
+		public void AnIPv6HostConnectsThroughThePlainAddress()
+		{
+			TcpListener l = new TcpListener(IPAddress.IPv6Loopback, 0);
+			l.Start();
+			Socket s = NetUtil.Connect("::1", UriHostNameType.IPv6, ((IPEndPoint)l.LocalEndpoint).Port);
+			l.Stop();
+			Assert.True(s.Connected);
+			s.Close();
 		}
 
 		[Theory]
