@@ -248,11 +248,10 @@ namespace TelteLor.Tests
 			Socket sent = null;
 			new Thread(() =>
 			{
-				Socket s = cut.AcceptSocket();
+				Socket s = sent = cut.AcceptSocket();
 				s.Receive(new byte[4096]);
 				s.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1000\r\n\r\n0123456789"));
 				s.Shutdown(SocketShutdown.Send);
-				sent = s;
 			}) { IsBackground = true }.Start();
 			DownloadFileResult dr = new DownloadFileResult();
 			string url = "http://127.0.0.1:" + ((IPEndPoint)cut.LocalEndpoint).Port + "/effect_android.dlu_0";
