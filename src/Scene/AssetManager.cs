@@ -953,8 +953,6 @@ namespace TelteLor.Scene
 
 			download_result.check_n_load_status = string.Format("Checking...");
 			
-			download_sub_count = hash_count;
-			
 			need_download_list.Clear();
 
 			need_uncompress_list.Clear();
