@@ -26,25 +26,25 @@ namespace TelteLor.Net
             offset = 0;
             Buffer.BlockCopy(b, o, buffer, 0, s);
 
-            int id_size = 0;
             int packet_size = 0;
+            int prefix_size = 0;
 
-            packet_size = Util.ReadCompactU16(ref buffer, offset, s, ref id_size);
-            if (packet_size == 0)
+            prefix_size = Util.ReadCompactU16(ref buffer, offset, s, ref packet_size);
+            if (prefix_size == 0)
             {
                 Debug.LogError("read packet size fail!!");
                 return false;
             }
 
-            offset += packet_size;
-            packet_size = Util.ReadCompactU16(ref buffer, offset, s - offset, ref id);
-            if (packet_size == 0)
+            offset += prefix_size;
+            prefix_size = Util.ReadCompactU16(ref buffer, offset, s - offset, ref id);
+            if (prefix_size == 0)
             {
                 Debug.LogError("read packet id fail!!");
                 return false;
             }
 
-            offset += packet_size;
+            offset += prefix_size;
 
             return true;
         }
