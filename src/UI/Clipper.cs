@@ -386,30 +386,30 @@ namespace TelteLor.UI
 		private static void ClipAxis(float lo, float hi, ref float p1, ref float p2, ref float uv_begin, ref float uv_end)
 		{
 			bool downward = p1 > p2;
-			float t1 = downward ? uv_end : uv_begin;
-			float t2 = downward ? uv_begin : uv_end;
+			float uv1 = downward ? uv_end : uv_begin;
+			float uv2 = downward ? uv_begin : uv_end;
 
-			float n1 = Mathf.Clamp(p1, lo, hi);
-			float n2 = Mathf.Clamp(p2, lo, hi);
+			float new_p1 = Mathf.Clamp(p1, lo, hi);
+			float new_p2 = Mathf.Clamp(p2, lo, hi);
 			float len = p2 - p1;
-			float nt1 = t1;
-			float nt2 = t2;
+			float new_uv1 = uv1;
+			float new_uv2 = uv2;
 			if (len != 0f)
 			{
-				nt1 = t1 + (t2 - t1) * ((n1 - p1) / len);
-				nt2 = t1 + (t2 - t1) * ((n2 - p1) / len);
+				new_uv1 = uv1 + (uv2 - uv1) * ((new_p1 - p1) / len);
+				new_uv2 = uv1 + (uv2 - uv1) * ((new_p2 - p1) / len);
 			}
-			p1 = n1;
-			p2 = n2;
+			p1 = new_p1;
+			p2 = new_p2;
 			if (downward)
 			{
-				uv_end = nt1;
-				uv_begin = nt2;
+				uv_end = new_uv1;
+				uv_begin = new_uv2;
 			}
 			else
 			{
-				uv_begin = nt1;
-				uv_end = nt2;
+				uv_begin = new_uv1;
+				uv_end = new_uv2;
 			}
 		}
 
