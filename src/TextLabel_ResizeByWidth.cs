@@ -54,11 +54,11 @@ namespace TelteLor
 					break;
 				}
 				
-				const	float	kZ = 0.0f;
+				const	float	line_y = 0.0f;
 				// The 0.001 factor turns label units into transform-local units before converting
 				// to world space.
-				Vector3	lpos0 = new Vector3( fx0 * 0.001f, kZ, 0.0f );
-				Vector3	lpos1 = new Vector3( fx1 * 0.001f, kZ, 0.0f );
+				Vector3	lpos0 = new Vector3( fx0 * 0.001f, line_y, 0.0f );
+				Vector3	lpos1 = new Vector3( fx1 * 0.001f, line_y, 0.0f );
 				Vector3 wpos0 = this.transform.TransformPoint(lpos0);
 				Vector3 wpos1 = this.transform.TransformPoint(lpos1);
 				
@@ -120,10 +120,10 @@ namespace TelteLor
 					break;
 				}
 
-				const	float	kZ = 0.2f;
+				const	float	line_y = 0.2f;
 
-				Vector3 lpos0 = new Vector3( fx0 * 0.001f, kZ, 0.0f ) * multi;
-				Vector3 lpos1 = new Vector3( fx1 * 0.001f, kZ, 0.0f ) * multi;
+				Vector3 lpos0 = new Vector3( fx0 * 0.001f, line_y, 0.0f ) * multi;
+				Vector3 lpos1 = new Vector3( fx1 * 0.001f, line_y, 0.0f ) * multi;
 
 				Vector3 wpos0 = this.transform.TransformPoint(lpos0);
 				Vector3 wpos1 = this.transform.TransformPoint(lpos1);
