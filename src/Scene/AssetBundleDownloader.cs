@@ -160,8 +160,8 @@ namespace TelteLor.Scene
 			}
 
 			// after read header
-			SHA1Managed2 sha512 = new SHA1Managed2 ();
-			sha512.Initialize();
+			SHA1Managed2 sha1 = new SHA1Managed2 ();
+			sha1.Initialize();
 
 			int currentReadedLength = 0;
 			while (currentReadedLength < fileLengthByHttpResponeHeader)
@@ -175,7 +175,7 @@ namespace TelteLor.Scene
 						int getReadLength = networkStream.Read(buffer, 0, buffer.Length);//读取网络中的数据流
 						currentReadedLength += getReadLength;
 						saveFileStream.Write(buffer, 0, getReadLength);
-						sha512.HashCore (buffer, 0, getReadLength);
+						sha1.HashCore (buffer, 0, getReadLength);
 						download_result.percent = (int)((currentReadedLength*100L)/fileLengthByHttpResponeHeader);
 					}
 					else if (socket.Poll(0, System.Net.Sockets.SelectMode.SelectRead) && socket.Available == 0) {
@@ -209,7 +209,7 @@ namespace TelteLor.Scene
 			if (success)
 			{
 				// get checksum
-				byte[] hash = sha512.HashFinal();
+				byte[] hash = sha1.HashFinal();
 				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 				for (int i = 0; i < hash.Length; i++)
 				{
