@@ -167,7 +167,7 @@ namespace TelteLor.UI
 			{
 				return false;
 			}
-			Ray ray = cam.ScreenPointToRay(new Vector3(touch.pos.x, (float)Screen.height - touch.pos.y, 0f));
+			Ray ray = cam.ScreenPointToRay(new Vector3(touch.pos.x, Screen.height - touch.pos.y, 0f));
 			Transform t = CachedTransform();
 			Vector3 o = t.InverseTransformPoint(ray.origin);
 			Vector3 d = t.InverseTransformPoint(ray.origin + ray.direction) - o;
