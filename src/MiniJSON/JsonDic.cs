@@ -234,12 +234,12 @@ namespace TelteLor.MiniJSON {
 			
 			// Returns null on a missing file, on a decrypt or parse failure, or when the top level
 			// does not deserialize to a JsonDic.
-			JsonDic txt = null;
+			JsonDic dic = null;
 			try
 			{
 				string data = File.ReadAllText(path);
 				string json = AesKey.Decrypt(data,key);
-				txt = (JsonDic)Json.Deserialize(json);
+				dic = (JsonDic)Json.Deserialize(json);
 				if(Debug.isDebugBuild)
 				{
 					Debug.Log("read from file : "+path);
@@ -255,22 +255,22 @@ namespace TelteLor.MiniJSON {
 				Debug.LogError("file read error : "+path);
 				Debug.LogError(e.Message);
 			}
-			return txt;
+			return dic;
 		}
 		
 		public static JsonDic ReadFromFile(string path)
 		{
-			JsonDic txt = null;
+			JsonDic dic = null;
 			try
 			{
 				string data = File.ReadAllText(path);
-				txt = (JsonDic)Json.Deserialize(data);
+				dic = (JsonDic)Json.Deserialize(data);
 			}
 			catch(Exception e)
 			{ 
 				Debug.LogError(e);
 			}
-			return txt;
+			return dic;
 		}
 		
 		public static System.Collections.IEnumerator ReadFromFile_WWW(string path, JsonDic result)
