@@ -122,14 +122,14 @@ public class SpreadControl : MonoBehaviour
 
 
 		// scroll range
-		float offset_v = 0;
+		float offset_h = 0;
 		// Half of the first slot's size, taken even if that item is inactive.
-		if ( temp_count > 0 ) offset_v = itemsH[ 0 ].width * 0.5f;
+		if ( temp_count > 0 ) offset_h = itemsH[ 0 ].width * 0.5f;
 
 		// Example: clipper at 0, page 5, two width-2 items (item_pos 6 with the extra) and offset
 		// 1 give start 0, end 1 with no end interval.
-		scroll_start = clipper_H.transform.localPosition.x - item_pos + scroll_page_size + offset_v;
-		scroll_end = clipper_H.transform.localPosition.x + offset_v + scroll_end_interval;
+		scroll_start = clipper_H.transform.localPosition.x - item_pos + scroll_page_size + offset_h;
+		scroll_end = clipper_H.transform.localPosition.x + offset_h + scroll_end_interval;
 
 		scroll_length = scroll_end - scroll_start;
 
