@@ -73,7 +73,7 @@ namespace TelteLor.Scene
 			System.Net.Sockets.Socket socket = null;//socket对象
 
 			int fileLengthByHttpResponeHeader = 0;
-			string responseHeader = "GET " + uri.PathAndQuery + " HTTP/1.1" + "\r\n"
+			string requestHeader = "GET " + uri.PathAndQuery + " HTTP/1.1" + "\r\n"
 			   + "Host: " + uri.Host + ":" + uri.Port + "\r\n"
 			   + "User-Agent: undefined" + "\r\n"
 			   + "Connection: close" + "\r\n"
@@ -85,7 +85,7 @@ namespace TelteLor.Scene
 				networkStream = new System.Net.Sockets.NetworkStream(socket);
 
 				//发送请求信息
-				byte[] requestBuffer = System.Text.Encoding.Default.GetBytes(responseHeader);
+				byte[] requestBuffer = System.Text.Encoding.Default.GetBytes(requestHeader);
 				networkStream.Write(requestBuffer, 0, requestBuffer.Length);
 
 				//网络输入流
