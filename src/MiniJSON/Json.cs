@@ -101,7 +101,7 @@ namespace TelteLor.MiniJSON {
             break;
           }
           if(NextToken != TOKEN.COLON) return null;
-          var ch2 = json.Read();
+          json.Read();
           obj[key] = ParseValue();
         }
       }
@@ -115,7 +115,7 @@ namespace TelteLor.MiniJSON {
       public virtual JsonDic ParseFastDic_First(out Dictionary<int,string> key_map) {
         var obj = new JsonDic();
         key_map=key_map_caches.Pop();
-        var ch2 = json.Read();
+        json.Read();
         while(true) {
           
           string key;
@@ -135,7 +135,7 @@ namespace TelteLor.MiniJSON {
             break;
           }
           if(NextToken != TOKEN.COLON) return null;
-          var ch3 = json.Read();
+          json.Read();
           key_map[crc]=key;
           obj[key] = ParseValue();
         }
@@ -148,7 +148,7 @@ namespace TelteLor.MiniJSON {
       /// </summary>
       public virtual JsonDic ParseFastDic(Dictionary<int,string> key_map) {
         var obj = new JsonDic();
-        var ch2 = json.Read();
+        json.Read();
 
         while(true) {
           switch(NextToken) {
@@ -173,7 +173,7 @@ namespace TelteLor.MiniJSON {
           }
 
           if(NextToken != TOKEN.COLON) return null;
-          var ch3 = json.Read();
+          json.Read();
           obj[key] = ParseValue();
         }
       }
@@ -184,7 +184,7 @@ namespace TelteLor.MiniJSON {
       /// </summary>
       public virtual List<object> ParseArray() {
         var array = new List<object>();
-        var ch2 = json.Read();
+        json.Read();
         Dictionary<int,string> key_map=null;
         var running = true;
         while(running)
@@ -257,7 +257,7 @@ namespace TelteLor.MiniJSON {
       }
       public virtual int SkipString(){
         int size=0;
-        int ch = json.Read();
+        json.Read();
         var running = true;
         while(running){
           if(json.Peek() == -1) {
@@ -278,10 +278,10 @@ namespace TelteLor.MiniJSON {
             }
             c = (char)json.Read();
             if(c == 'u') {
-              int ch1 = json.Read();
-              int ch2 = json.Read();
-              int ch3 = json.Read();
-              int ch4 = json.Read();
+              json.Read();
+              json.Read();
+              json.Read();
+              json.Read();
             }
           }
         }
@@ -296,7 +296,7 @@ namespace TelteLor.MiniJSON {
         sb_parse_string.Length=0;
         var s = sb_parse_string;
 
-        var ch = json.Read();
+        json.Read();
         var running = true;
         char c;
         while(running) {
@@ -402,7 +402,7 @@ namespace TelteLor.MiniJSON {
 
       public virtual void EatWhitespace() {
         while(WHITE_SPACE.IndexOf((char)json.Peek()) != -1) {
-          var ch = json.Read();
+          json.Read();
           if(json.Peek() == -1) break;
         }
       }
@@ -439,15 +439,15 @@ namespace TelteLor.MiniJSON {
           case '{':
             return TOKEN.CURLY_OPEN;
           case '}':
-            int ch5 = json.Read();
+            json.Read();
             return TOKEN.CURLY_CLOSE;
           case '[':
             return TOKEN.SQUARED_OPEN;
           case ']':
-            int ch6 = json.Read();
+            json.Read();
             return TOKEN.SQUARED_CLOSE;
           case ',':
-            int ch = json.Read();
+            json.Read();
             return TOKEN.COMMA;
           case '"':
             return TOKEN.STRING;
