@@ -1617,7 +1617,7 @@ namespace TelteLor.UI
 		{
 			alpha_fading		= true;
 			alpha_fading_color	= start_color;
-			Material	alpha_fade_material = CreateAlphaFadingMaterial();
+			CreateAlphaFadingMaterial();
 		}
 		
 		public override void EndAlphaFading()
