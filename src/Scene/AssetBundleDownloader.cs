@@ -51,8 +51,8 @@ namespace TelteLor.Scene
 		} // end of function
 
 		private static bool IsDiskFull(Exception e) {
-			long HR_DISK_FULL = System.Runtime.InteropServices.Marshal.GetHRForException (e) & 65535;
-			return (HR_DISK_FULL == 39 || HR_DISK_FULL == 112);
+			long error_code = System.Runtime.InteropServices.Marshal.GetHRForException (e) & 65535;
+			return (error_code == 39 || error_code == 112);
 		}
 
 		// download file from internet to local
