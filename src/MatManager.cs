@@ -122,7 +122,7 @@ public class MatManager {
 			return;
 		}
 		
-		bool is_removed = ms.Remove( t );
+		ms.Remove( t );
 
 		GameObject.DestroyImmediate(t);
 	}

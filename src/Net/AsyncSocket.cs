@@ -63,7 +63,7 @@ namespace TelteLor.Net
             this.connected = false;
             try
             {
-                IAsyncResult ar = Dns.BeginGetHostAddresses(server, new AsyncCallback(ResolutionComplete), null);
+                Dns.BeginGetHostAddresses(server, new AsyncCallback(ResolutionComplete), null);
             }
             catch (System.Exception e)
             {
@@ -84,7 +84,7 @@ namespace TelteLor.Net
                     // IPv6-only result makes BeginConnect fail inside the catch.
                     this.socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     this.socket.Blocking = false;
-                    IAsyncResult con_ar = socket.BeginConnect(new IPEndPoint(addresses[0], port), new AsyncCallback(ConnectComplete), null);
+                    socket.BeginConnect(new IPEndPoint(addresses[0], port), new AsyncCallback(ConnectComplete), null);
                 }
                 else
                 {
@@ -128,7 +128,7 @@ namespace TelteLor.Net
         {
             // Receives into the free space after bytes left over from an earlier, incomplete
             // packet.
-            IAsyncResult ar = socket.BeginReceive(recv_buffer.buffer, recv_buffer.offset, recv_buffer.capacity - recv_buffer.offset, SocketFlags.None, new AsyncCallback(ReceiveComplete), null);
+            socket.BeginReceive(recv_buffer.buffer, recv_buffer.offset, recv_buffer.capacity - recv_buffer.offset, SocketFlags.None, new AsyncCallback(ReceiveComplete), null);
         }
 
         private void ReceiveComplete(IAsyncResult ar)
@@ -281,7 +281,7 @@ namespace TelteLor.Net
 
                 byte[] buffer = all.ToArray();
 
-                IAsyncResult ar = socket.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(WriteComplete), null);
+                socket.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(WriteComplete), null);
             }
             catch (System.Exception e)
             {
@@ -299,7 +299,7 @@ namespace TelteLor.Net
                 return;
             }
 
-            int send = socket.EndSend(ar);
+            socket.EndSend(ar);
             lock (pending_list)
             {
                 if(pending_list.Count > 0)

@@ -74,7 +74,7 @@ namespace TelteLor.Net
             }
             
             Util.WriteCompactU16(ref buffer, packet_size);
-            int nPacketIDSize = Util.WriteCompactU16(ref buffer, id);
+            Util.WriteCompactU16(ref buffer, id);
 
             buffer.AddRange(data_list);
         }        
