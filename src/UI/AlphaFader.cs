@@ -63,7 +63,7 @@ namespace TelteLor.UI
 				if ( b != null ) {
 					b.ForceClick();
 				} else {
-					ButtonControl btn = synced_backbuttons.Pop();
+					synced_backbuttons.Pop();
 					return ApplyBackButton();
 				}
 			}
@@ -92,7 +92,7 @@ namespace TelteLor.UI
 					synced_backbuttons.Pop();
 				}
 
-				ButtonControl tmp = synced_backbuttons.Pop();
+				synced_backbuttons.Pop();
             }
 		}
 

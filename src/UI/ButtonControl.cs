@@ -160,7 +160,7 @@ namespace TelteLor.UI
                                 {
                                     if (button_sound != null)
                                     {
-                                        float volume = Audio.SoundEffectModule.Play(button_sound, 0);
+                                        Audio.SoundEffectModule.Play(button_sound, 0);
                                     }
                                     else
                                     {

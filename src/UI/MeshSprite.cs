@@ -793,7 +793,7 @@ namespace TelteLor.UI
             // run before this.
             if (clipper != null && last_clip_state == ClipState.Partial)
             {
-                ClipState state = clipper.ClipRect(clip_begin, clip_end, ref v_begin_clipped, ref v_end_clipped, ref uv_begin_clipped, ref uv_end_clipped);
+                clipper.ClipRect(clip_begin, clip_end, ref v_begin_clipped, ref v_end_clipped, ref uv_begin_clipped, ref uv_end_clipped);
             }
 
             Vector3[] vertices = new Vector3[4];
@@ -889,7 +889,7 @@ namespace TelteLor.UI
             RenewMaterial:
             if (renew_material)
             {
-                bool ret = MatManager.RenewMaterial(mr, shader, texture, 
+                MatManager.RenewMaterial(mr, shader, texture, 
                         (int)render_queue + render_queue_offset );
                 renew_material = false;
             }
@@ -967,7 +967,7 @@ namespace TelteLor.UI
         {
             alpha_fading = true;
             alpha_fading_color = start_color;
-            Material mat = CreateAlphaFadingMaterial();
+            CreateAlphaFadingMaterial();
         }
         public override void EndAlphaFading()
         {

@@ -83,7 +83,7 @@ namespace TelteLor.UI
 						// frame.
 						if (PictureDataManager.instance.IsLoading() == false)
 						{
-							Coroutine co = PictureDataManager.instance.LoadPicture(this);
+							PictureDataManager.instance.LoadPicture(this);
 						}
 					}
 					break;

@@ -60,7 +60,7 @@ namespace TelteLor.UI
 				//사용되지 않는 텍스쳐 해제
 				if (unloaded_picture_count > 10)
 				{
-					AsyncOperation ao = Resources.UnloadUnusedAssets();
+					Resources.UnloadUnusedAssets();
 					unloaded_picture_count = 0;
 				}
 

@@ -1071,11 +1071,11 @@ namespace TelteLor.UI
 				
 				mesh.hideFlags	= HideFlags.HideAndDontSave;
 				
-				bool is_new	= MatManager.RenewMaterial( mr, GetShader(), font.material.mainTexture, (int)render_queue + render_queue_offset );
+				MatManager.RenewMaterial( mr, GetShader(), font.material.mainTexture, (int)render_queue + render_queue_offset );
 				mr.enabled = true;
 				
 				if( alpha_fading ){
-					Material	mat = CreateAlphaFadingMaterial();
+					CreateAlphaFadingMaterial();
 				}
 				
 				RenderBase.MarkGarbageCollect();
