@@ -616,10 +616,10 @@ namespace TelteLor.Scene
 		{
 			yield return AssetManager.Load(name,typeof(GameObject),asset_type,r);
 			
-			var obj_result_path = r.obj_result as GameObject;
-			if(obj_result_path != null)
+			var prefab = r.obj_result as GameObject;
+			if(prefab != null)
 			{
-				r.obj_result = GameObject.Instantiate(obj_result_path);
+				r.obj_result = GameObject.Instantiate(prefab);
 			}
 		}
 
