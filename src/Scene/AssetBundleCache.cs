@@ -149,7 +149,7 @@ namespace TelteLor.Scene
         {
             if( version_table == null )
                 return -1;
-            return (int)version_table.GetInt( type.ToString() );
+            return version_table.GetInt( type.ToString() );
         }
 
         public bool IsCached( AssetType type, int hash_index, int version )

@@ -78,16 +78,16 @@ namespace TelteLor.Scene
         {
             // Each axis moves independently by up to jitter, so a point can shift up to jitter
             // times the square root of 3.
-            vector += Vector3.left * Random.Range((float)-jitter, (float)jitter);
-            vector += Vector3.up * Random.Range((float)-jitter, (float)jitter);
-            vector += Vector3.forward * Random.Range((float)-jitter, (float)jitter);
+            vector += Vector3.left * Random.Range(-jitter, jitter);
+            vector += Vector3.up * Random.Range(-jitter, jitter);
+            vector += Vector3.forward * Random.Range(-jitter, jitter);
 
             return vector;
         }
 
         static public Vector3 AddVectorJitterDir(Vector3 vector, Vector3 dir, float jitter)
         {
-            vector += dir * Random.Range((float)-jitter, (float)jitter);
+            vector += dir * Random.Range(-jitter, jitter);
 
             return vector;
         }
