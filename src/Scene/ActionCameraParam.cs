@@ -107,7 +107,7 @@ namespace TelteLor.Scene
 			// Only the earliest event is checked, and at most one fires per frame. Several events
 			// that fall due at the same time are spread over consecutive frames.
 			var it = event_list.GetEnumerator();
-			bool bMove = it.MoveNext();
+			it.MoveNext();
 
             EventInstance inst = it.Current;
 			if(Time.time >= inst.time)
@@ -139,7 +139,7 @@ namespace TelteLor.Scene
 
 			if(ani[name] != null)
 			{
-				AnimationState state = ani.CrossFadeQueued(name, fade_length, QueueMode.PlayNow);
+				ani.CrossFadeQueued(name, fade_length, QueueMode.PlayNow);
 				return ani[name].length;
 			}
 			else

@@ -192,7 +192,6 @@ namespace TelteLor.Scene
 
             string url = AssetManager.GetInstance().MakeURL( file_name );
             string save_file_name = GetCacheRoot() + "/" + file_name;
-            string temp_file_name = save_file_name + ".temp";
 
             using( AssetBundleDownloader ud = new AssetBundleDownloader() )
             {
@@ -208,7 +207,6 @@ namespace TelteLor.Scene
 
             string url = AssetManager.GetInstance().MakeURL( file_name );
             string save_file_name = GetCacheRoot() + "/" + file_name;
-            string temp_file_name = save_file_name + ".temp";
 
             using( AssetBundleDownloader ud = new AssetBundleDownloader() )
             {
@@ -223,7 +221,6 @@ namespace TelteLor.Scene
             
             string url = AssetManager.GetInstance().MakeURL( file_name );
             string save_file_name = GetCacheRoot() + "/" + file_name;
-            string temp_file_name = save_file_name + ".temp";
 
             using( AssetBundleDownloader ud = new AssetBundleDownloader() )
             {

@@ -118,7 +118,7 @@ namespace TelteLor.Scene
 							break;
 						oneLine += responseChar;
 					}
-					char lastChar = read.ReadChar(); // read '\n'
+					read.ReadChar(); // read '\n'
 					responseString += oneLine + "\r\n";
 					if (oneLine.Length == 0) break;
 				} while (true);

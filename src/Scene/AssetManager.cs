@@ -42,7 +42,7 @@ namespace TelteLor.Scene
 		
 		public static AndroidJavaObject GetPlugin()
 		{
-			int r = AndroidJNI.AttachCurrentThread();
+			AndroidJNI.AttachCurrentThread();
 			AndroidJavaClass plugin = new AndroidJavaClass(plugin_name);
 			AndroidJavaObject object_instance = plugin.CallStatic<AndroidJavaObject>("GetPluginInstance");
 			plugin.Dispose();
@@ -383,8 +383,8 @@ namespace TelteLor.Scene
 			//version check
 			//Start Version & Checksum Download
 			table_load_done_count = 0;
-			Coroutine v1 = StartCoroutine(Load_VersionTable());
-			Coroutine v2 = StartCoroutine(Load_ChecksumTable());
+			StartCoroutine(Load_VersionTable());
+			StartCoroutine(Load_ChecksumTable());
 			
 			//Waiting until both loads end (success or fail)
 			while(true)
@@ -588,7 +588,7 @@ namespace TelteLor.Scene
 
 		public void Start_PreDonwload_AssetBundles()
 		{
-			Coroutine c = StartCoroutine(_PreDownload_AssetBundles());
+			StartCoroutine(_PreDownload_AssetBundles());
 		}
 		
 		public Coroutine Stop_PreDownload_AssetBundles()
@@ -1012,7 +1012,7 @@ namespace TelteLor.Scene
 			{
 				for(j = 0; j < 3; ++j)
 				{
-					Coroutine c = StartCoroutine(Process_Download(type,version));
+					StartCoroutine(Process_Download(type,version));
 				}
 			}
 			else
@@ -1021,7 +1021,7 @@ namespace TelteLor.Scene
 			}
 			
 			//1set of download & uncompress
-			Coroutine c2 = StartCoroutine(Process_Uncompress(type,version));
+			StartCoroutine(Process_Uncompress(type,version));
 
 			while(uncompress_completed==false)
 			{

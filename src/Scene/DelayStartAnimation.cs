@@ -29,7 +29,7 @@ namespace TelteLor.Scene
 				{
 					if (animation != null)
 					{
-						bool	input	= animation.Play();
+						animation.Play();
 					}
 
 					start_time	=	0;
