@@ -153,9 +153,7 @@ namespace TelteLor.Scene
 				instance = single_ton_object.AddComponent<AssetManager>();
 				DontDestroyOnLoad(instance.gameObject);
 
-				string download_url = string.Empty;
-				download_url = "http://203.0.113.51:10080/sample/AOS100";
-				instance.SetDownloadUrl(download_url);
+				instance.SetDownloadUrl("http://203.0.113.51:10080/sample/AOS100");
 
 				asset_bundle_cache_encrypt_key = encrypt_key;
 				instance.StartCoroutine(AssetBundleCache.InitSingleton(asset_bundle_cache_encrypt_key));
@@ -320,9 +318,7 @@ namespace TelteLor.Scene
 				return 1;
 			}
 			
-			int ver = version_table.GetInt(name);
-			
-			return ver;
+			return version_table.GetInt(name);
 		}
 		
 		//description for checksum table
@@ -658,8 +654,7 @@ namespace TelteLor.Scene
 			//파일이 경로에 걸쳐 잇을 경우 parsing
 			if(name.Contains("/"))
 			{
-				string file_name = Path.GetFileName(name);
-				name = file_name;
+				name = Path.GetFileName(name);
 			}
 			
 			//character type에 따른 파일이름 붙이기
@@ -719,8 +714,7 @@ namespace TelteLor.Scene
 		    if (name.Contains("/"))
 		    {
 
-		        string file_name = Path.GetFileName(name);
-		        name = file_name;
+		        name = Path.GetFileName(name);
 		    }
 
 			int asset_hash_index = 0;
