@@ -36,8 +36,7 @@ namespace TelteLor{
 		/// </summary>
 		public IEnumerable<T> Keys{
 			get{
-				Dictionary<T,List<V>>.KeyCollection keys= _dictionary.Keys;
-				return keys;
+				return _dictionary.Keys;
 			}
 		}
 		/// <summary>
