@@ -113,7 +113,7 @@ namespace TelteLor.Scene
 			if (Camera.main.fieldOfView != camera_fov)
 			{
 				// 현재값 / target_fov
-				float	bonus_dist	=	(screen_pos.z * Mathf.Tan(camera_fov * 0.5f * 0.017453292f)) / Mathf.Tan(Camera.main.fieldOfView * 0.5f * 0.017453292f);
+				float	bonus_dist	=	(screen_pos.z * Mathf.Tan(camera_fov * 0.5f * Mathf.Deg2Rad)) / Mathf.Tan(Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad);
 
 				bonus_z		=	bonus_dist - screen_pos.z;
 			}
