@@ -56,7 +56,7 @@ namespace TelteLor {
 		/// </summary>
 		public static Vector2 InputToScreen(Vector2 i)
 		{
-			return new Vector2(i.x, (float)Screen.height  - i.y );
+			return new Vector2(i.x, Screen.height  - i.y );
 		}
 		
 		
@@ -298,7 +298,7 @@ namespace TelteLor {
 		{
 			
 			RaycastHit hit = new RaycastHit();
-			if(!Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(pos.x, (float)Screen.height - pos.y, 0)), out hit, 100))  
+			if(!Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(pos.x, Screen.height - pos.y, 0)), out hit, 100))  
 			{
 			}
 			else
@@ -323,7 +323,7 @@ namespace TelteLor {
 		{
 			
 			RaycastHit hit = new RaycastHit();
-			if(!Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(pos.x, (float)Screen.height - pos.y, 0)), out hit, 100,mask))  
+			if(!Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(pos.x, Screen.height - pos.y, 0)), out hit, 100,mask))  
 			{
 				
 			}
@@ -355,7 +355,7 @@ namespace TelteLor {
 			
 			int layerMask = 1;
 			RaycastHit hit = new RaycastHit();
-			if(!Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(pos.x, (float)Screen.height - pos.y, 0)), out hit, 100,layerMask))  
+			if(!Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(pos.x, Screen.height - pos.y, 0)), out hit, 100,layerMask))  
 			{
 			}
 			else
@@ -388,7 +388,7 @@ namespace TelteLor {
 			{
 				return false;
 			}
-			if(!c.Raycast(Camera.main.ScreenPointToRay(new Vector3(pos.x, (float)Screen.height - pos.y, 0)), out hit, 100))  
+			if(!c.Raycast(Camera.main.ScreenPointToRay(new Vector3(pos.x, Screen.height - pos.y, 0)), out hit, 100))  
 			{
 				return false;
 			}
@@ -401,7 +401,7 @@ namespace TelteLor {
 			{
 				return false;
 			}
-			if(!c.Raycast(Camera.main.ScreenPointToRay(new Vector3(pos.x, (float)Screen.height - pos.y, 0)), out hit, 100))  
+			if(!c.Raycast(Camera.main.ScreenPointToRay(new Vector3(pos.x, Screen.height - pos.y, 0)), out hit, 100))  
 			{
 				return false;
 			}

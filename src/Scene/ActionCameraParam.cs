@@ -168,7 +168,7 @@ namespace TelteLor.Scene
 				EventInstance i = new EventInstance();
 				// frame_time is counted in frames. For example, frame 15 in a 30 fps clip fires
 				// 0.5 s after the call.
-				i.time = Time.time + (float)ek.frame_time / data.clip.frameRate;
+				i.time = Time.time + ek.frame_time / data.clip.frameRate;
 				i.ani_data = data;
 				i.key = ek;
 				i.param = event_param;

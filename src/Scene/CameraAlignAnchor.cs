@@ -89,8 +89,8 @@ namespace TelteLor.Scene
 						screen_pos.x	=	Screen.width - screen_pos.x;
 					}
 
-					screen_pos.x	/=	(float)Screen.width;
-					screen_pos.y	/=	(float)Screen.height;
+					screen_pos.x	/=	Screen.width;
+					screen_pos.y	/=	Screen.height;
 
 
 					camera_fov		=	Camera.main.fieldOfView;
